@@ -1,0 +1,7 @@
+namespace JalvoRia.PDF.Drawing.EMF
+{
+	interface IDocument
+	{
+		Records.Record GetObject(int id);
+	}
+}

@@ -1,0 +1,42 @@
+using System;
+
+using JalvoRia.UTIL;
+using JalvoRia.PDF.Drawing;
+
+namespace JalvoRia.PDF.Drawing.EMF.Records
+{
+	// [2.3.7.3]
+	public class EMR_EXTCREATEFONTINDIRECTW : Record 
+	{
+		[ObjectID]
+		public uint ihFont = 0;
+		public LOGFONT elfw;
+		private System.Drawing.Font m_Font;
+
+		public override void Play(Graphics g)
+		{
+			if (m_Font == null)
+			{
+				float size = Math.Abs(elfw.lfHeight);
+				System.Drawing.FontStyle style = System.Drawing.FontStyle.Regular;
+				if (elfw.lfItalic != 0)
+				{
+					style |= System.Drawing.FontStyle.Italic;
+				}
+				if (elfw.lfStrikeOut != 0)
+				{
+					style |= System.Drawing.FontStyle.Strikeout;
+				}
+				if (elfw.lfUnderline != 0)
+				{
+					style |= System.Drawing.FontStyle.Underline;
+				}
+				if (elfw.lfWeight > 400)
+				{
+					style |= System.Drawing.FontStyle.Bold;
+				}
+				m_Font = new System.Drawing.Font(elfw.lfFaceName, size, style, System.Drawing.GraphicsUnit.Pixel, elfw.lfCharSet);
+			}
+		}
+	}
+}

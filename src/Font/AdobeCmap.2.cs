@@ -1,0 +1,12 @@
+namespace JalvoRia.PDF.Font 
+{
+    public partial class AdobeCmap
+    {
+        internal partial class AdobeCmapJapan1 : AdobeCmapBase
+        {
+            internal AdobeCmapJapan1() : base("")
+            {
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace JalvoRia.PDF.Font
+{
+	public partial class AdobeCmap
+	{
+		internal class AdobeCmapGB1 : AdobeCmapBase
+		{
+			public const string c_MapData =
+@"";
+		}
+	}
+}
