@@ -239,12 +239,12 @@ namespace JalvoRia.PDF
                     bytes = Encoding.ASCII.GetBytes(sb.ToString());
                     strm.Write(bytes, 0, bytes.Length);
                     base.m_Encrypt.ObjectID = m_Number;
-                    BuildByEncryptObject(base.m_Value, strm, base.m_Encrypt);
+                    BuildByEncryptObject(base.m_Value ?? "null", strm, base.m_Encrypt);
                     sb = new StringBuilder();
                 }
                 else
                 {
-                    BuildByObject(sb, this.m_Value);
+                    BuildByObject(sb, this.m_Value ?? "null");
                 }
                 sb.Append("\r\nendobj\r\n");
                 bytes = Encoding.ASCII.GetBytes(sb.ToString());

@@ -4,7 +4,7 @@ namespace JalvoRia.PDF.Font
     {
         internal partial class AdobeCmapJapan1 : AdobeCmapBase
         {
-            internal AdobeCmapJapan1() : base("")
+            internal AdobeCmapJapan1() : base(Resource.UniJIS_UCS2_H)
             {
             }
         }

@@ -10,7 +10,7 @@ namespace JalvoRia.PDF.Font
         // </summary>
         internal partial class AdobeCmapGB1 : AdobeCmapBase
         {
-            internal AdobeCmapGB1() : base("")
+            internal AdobeCmapGB1() : base(Resource.UniGB_UCS2_H)
             {
             }
         }

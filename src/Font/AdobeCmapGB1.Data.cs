@@ -2,7 +2,7 @@ namespace JalvoRia.PDF.Font
 {
 	public partial class AdobeCmap
 	{
-		internal class AdobeCmapGB1 : AdobeCmapBase
+		internal partial class AdobeCmapGB1 : AdobeCmapBase
 		{
 			public const string c_MapData =
 @"";

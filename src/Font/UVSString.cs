@@ -307,7 +307,7 @@ namespace JalvoRia.PDF.Font
         /// </summary>
         public int IndexOf(string value)
         {
-            var index = this.ToString().IndexOf(value);
+            var index = this.ToString().IndexOf(value, StringComparison.Ordinal);
             if (index < 0)
                 return -1;
 

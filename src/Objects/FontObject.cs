@@ -316,7 +316,7 @@ namespace JalvoRia.PDF.Objects
 				if(m_Embed) {
 					m_ToUnicode.Commit(uniChars, glyphIdxs);
 				}
-				m_CIDFontType2.Commit(uniChars, glyphIdxs, CurrebtOrdering);
+				m_CIDFontType2.Commit(uniChars, glyphIdxs, (m_Embed) ? 0 : CurrebtOrdering);
 			}
 		}
 		#endregion
@@ -510,7 +510,7 @@ namespace JalvoRia.PDF.Objects
 							break;
 						}
 					}
-					if(!hasUVS) { break; }
+					if(idx != -1 || !hasUVS) { break; }
 					hasUVS = false;
 					c = UVSString.GetBaseCodePoint(c);
 				}

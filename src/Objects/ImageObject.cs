@@ -5,8 +5,7 @@ using System.IO;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
-using JalvoRia.PDF.Exception;
-using JalvoRia.PDF.ReportTool.Global;
+using static JalvoRia.PDF.Exception;
 
 namespace JalvoRia.PDF.Objects
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Globalization;
 using System.Text;
 using JalvoRia.PDF;
-using JalvoRia.PDF.Filters;
 
 namespace JalvoRia.PDF.Objects
 {
@@ -48,7 +47,7 @@ namespace JalvoRia.PDF.Objects
 			{
 			}
 
-			public ArrayObject(Object[] vals)
+			public ArrayObject(params Object[] vals)
 			{
 				m_Values.AddRange(vals);
 			}

@@ -293,7 +293,7 @@ namespace JalvoRia.PDF.Objects
                 string defaultFontName="unNoneFontName";
                 try
                 {
-                    using(Font defFont=new Font(defaultFontName,10.0F))
+                    using(System.Drawing.Font defFont=new System.Drawing.Font(defaultFontName,10.0F))
                     {
                       defaultFontName=defFont.Name;
                     }
@@ -317,7 +317,7 @@ namespace JalvoRia.PDF.Objects
                         }
                         else
                         {
-                            using (Font destFont = new Font(gaijiFile[0], 10.0F))
+                            using (System.Drawing.Font destFont = new System.Drawing.Font(gaijiFile[0], 10.0F))
                             {
                                 if (string.Compare(gaijiFile[0], defaultFontName, true) == 0 || destFont.Name != defaultFontName)
                                 {
@@ -379,7 +379,7 @@ namespace JalvoRia.PDF.Objects
                                 }
                                 else
                                 {
-                                    using(Font destFont=new Font(fontName,10.0F))
+                                    using(System.Drawing.Font destFont=new System.Drawing.Font(fontName,10.0F))
                                     {
                                         key=destFont.Name;
                                     }

@@ -30,7 +30,7 @@ namespace JalvoRia.PDF.Objects
         }
         #endregion
 
-        internal FontObject GetFontObject(Font font)
+        internal FontObject GetFontObject(System.Drawing.Font font)
         {
             string name = font.Name;
             

@@ -21,11 +21,11 @@ namespace JalvoRia.PDF.Drawing.EMF
 
 		public static ArrayList[] GetClipPath(System.Drawing.Region rgn, int magnification, SizeF paperSize)
 		{
-			Graphics g;
+			System.Drawing.Graphics g;
 			RectangleF bounds;
 			ArrayList paths = new ArrayList();
 
-			g = Graphics.FromHwnd(System.IntPtr.Zero);
+			g = System.Drawing.Graphics.FromHwnd(System.IntPtr.Zero);
 			GraphicsState state = g.Save();
 
 			if( rgn.GetRegionData().Data.Length == 36 )
@@ -59,7 +59,7 @@ namespace JalvoRia.PDF.Drawing.EMF
 					g.ReleaseHdc(hdc);
 					g.Restore(state);
 					g.Dispose();
-					g = Graphics.FromImage(emf);
+					g = System.Drawing.Graphics.FromImage(emf);
 					g.ScaleTransform(magnification, magnification);
 
 					g.SetClip(rgn, System.Drawing.Drawing2D.CombineMode.Replace);

@@ -1,6 +1,5 @@
 using System;
 
-using JalvoRia.UTIL;
 using JalvoRia.PDF.Drawing;
 
 namespace JalvoRia.PDF.Drawing.EMF.Records

@@ -1,4 +1,3 @@
-using JalvoRia.UTIL;
 using JalvoRia.PDF.Drawing;
 
 namespace JalvoRia.PDF.Drawing.EMF.Records

@@ -356,7 +356,7 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 
 			// 文字列の読み取り
 			m_strText = System.Text.Encoding.Unicode.GetString(buf, pos, nChars*2);
-			read = nChars * 2 + 2;
+			read = (nChars * 2 + 3) & ~3;	// the string is padded to 4 bytes
 			pos  += read;
 			sz   += read;
 

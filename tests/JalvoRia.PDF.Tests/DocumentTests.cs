@@ -1,0 +1,73 @@
+using System.Drawing;
+using System.IO;
+using JalvoRia.PDF;
+using JalvoRia.PDF.Objects;
+using Xunit;
+
+namespace JalvoRia.PDF.Tests
+{
+    public class DocumentTests
+    {
+        [Fact]
+        public void SeveralPagesMakeAValidFile()
+        {
+            Document doc = new Document();
+            doc.Pages.CreatePage();
+            doc.Pages.CreatePage();
+            doc.Pages.CreatePage();
+            string path = Pdf.Write(doc);
+            Pdf.Run("qpdf", "--check", path);
+            Assert.Contains("Pages:           3", Pdf.Run("pdfinfo", path));
+        }
+
+        [Fact]
+        public void PaperSizeOfTheDocumentAndOfOnePage()
+        {
+            Document doc = new Document();
+            doc.Pages.PaperSize = new SizeF(612, 792);
+            doc.Pages.CreatePage();
+            PageObject landscape = doc.Pages.CreatePage();
+            landscape.PaperSize = new SizeF(842, 595);
+            string info = Pdf.Run("pdfinfo", "-f", "1", "-l", "2", Pdf.Write(doc));
+            Assert.Matches(@"Page +1 size: +612 x 792 pts", info);
+            Assert.Matches(@"Page +2 size: +842 x 595 pts", info);
+        }
+
+        [Fact]
+        public void InformationComesBack()
+        {
+            Document doc = new Document();
+            doc.Info.Title = "A (title)";
+            doc.Info.Author = "Author";
+            doc.Info.Subject = "Subject";
+            doc.Info.Creator = "Creator";
+            doc.Info.Producer = "Producer";
+            doc.Pages.CreatePage();
+            string info = Pdf.Run("pdfinfo", Pdf.Write(doc));
+            Assert.Contains("Title:           A (title)", info);
+            Assert.Contains("Author:          Author", info);
+            Assert.Contains("Subject:         Subject", info);
+            Assert.Contains("Creator:         Creator", info);
+            Assert.Contains("Producer:        Producer", info);
+            Assert.Contains("CreationDate:", info);
+        }
+
+        [Fact]
+        public void PagesWrittenEarlyStayInTheFile()
+        {
+            Document doc = new Document();
+            string path = Path.Combine(Path.GetTempPath(), "jalvoria-flush-" + System.Guid.NewGuid().ToString("N") + ".pdf");
+            using (FileStream fs = File.Create(path))
+            {
+                Writer writer = new Writer(doc, fs);
+                doc.Pages.CreatePage().GetGraphics().DrawLine(Pens.Black, 10, 10, 100, 100);
+                doc.Pages.CreatePage();
+                writer.Flush();
+                doc.Pages.CreatePage().GetGraphics().DrawLine(Pens.Red, 10, 10, 100, 100);
+                writer.Close();
+            }
+            Pdf.Run("qpdf", "--check", path);
+            Assert.Contains("Pages:           3", Pdf.Run("pdfinfo", path));
+        }
+    }
+}
