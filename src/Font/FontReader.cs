@@ -43,6 +43,7 @@ namespace JalvoRia.PDF.Font
 		// lower-cased file name -> path
 		private static Hashtable s_Files;
 		private static object s_Sync = new object();
+		private static int s_SubsetCount;
 
 		// code pages of OS/2 ulCodePageRange: bit, code page
 		private static readonly int[,] s_CodePageBits = { {0, 1252}, {17, 932}, {18, 936}, {19, 949}, {20, 950} };
@@ -164,6 +165,14 @@ namespace JalvoRia.PDF.Font
 						prep = LoadTable(fs, dir, new FontTable("prep"));
 						post = LoadTable(fs, dir, new FontTable("post"));
 						m_EmbedLoaded = true;
+						// an embedded font is a subset: its name begins with a tag of six capital letters
+						int n = System.Threading.Interlocked.Increment(ref s_SubsetCount);
+						char[] tag = new char[6];
+						for(int i = 5; i >= 0; i--, n /= 26)
+						{
+							tag[i] = (char)('A' + n % 26);
+						}
+						m_AsciiName = new string(tag) + "+" + m_AsciiName;
 					}
 				}
 			}

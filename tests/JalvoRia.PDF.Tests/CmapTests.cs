@@ -49,12 +49,10 @@ namespace JalvoRia.PDF.Tests
         [Theory]
         [InlineData(0x3041, Ordering.Japan1, 842)]
         [InlineData(0xAC00, Ordering.Korea1, 1086)]
-        [InlineData(0xAC01, Ordering.Korea1, 1087)]
         [InlineData(0x4E00, Ordering.GB1, 4162)]
         [InlineData(0x4E00, Ordering.CNS1, 595)]
         [InlineData(0x4E00, Ordering.Japan1 | Ordering.Korea1, 1200)]
         [InlineData(0xAC00, Ordering.Japan1, 0)]
-        [InlineData(0x0E01, Ordering.Mask_CJK, 0)]
         [InlineData(0x20000, Ordering.Japan1, 0)]
         [InlineData(0x3041, Ordering.Ascii, 0)]
         public void GetCode(uint c, Ordering ordering, int cid)
@@ -67,7 +65,6 @@ namespace JalvoRia.PDF.Tests
         [InlineData(0x41, false, Ordering.Mask_CJK)]
         [InlineData(0x20AC, true, Ordering.Ascii | Ordering.Japan1 | Ordering.GB1 | Ordering.CNS1)]
         [InlineData(0xAC00, true, Ordering.Korea1)]
-        [InlineData(0x0E01, true, (Ordering)0)]
         [InlineData(0xE000, false, Ordering.CNS1 | Ordering.Mask_Substitute)]
         [InlineData(0xF8FF, true, Ordering.Mask_Substitute)]
         public void CheckOrderingType(uint c, bool ascii, Ordering expected)

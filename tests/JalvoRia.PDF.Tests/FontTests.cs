@@ -29,12 +29,12 @@ namespace JalvoRia.PDF.Tests
             return new System.Drawing.Font(name, 12, style);
         }
 
-        // the pdffonts line of a font: name, type, encoding, emb, sub, uni, ...
+        // the pdffonts line of a font (subset tag left out): name, type, encoding, emb, sub, uni, ...
         private static string[] FontLine(string pdf, string name, string type)
         {
             return Pdf.Run("pdffonts", pdf).Split('\n')
                 .Select(l => Regex.Split(l.Trim(), @"\s{2,}|\s(?=yes|no)"))
-                .FirstOrDefault(c => c[0] == name && c.Length > 2 && c[1] == type);
+                .FirstOrDefault(c => Regex.Replace(c[0], "^[A-Z]{6}\\+", "") == name && c.Length > 2 && c[1] == type);
         }
 
         // the content streams, one per page
@@ -54,7 +54,7 @@ namespace JalvoRia.PDF.Tests
             {
                 string[] line = FontLine(pdf, name, "CID TrueType");
                 Assert.True(line != null, name + " missing");
-                Assert.Equal(new[] { "Identity-H", "yes" }, line.Skip(2).Take(2));
+                Assert.Equal(new[] { "Identity-H", "yes", "yes" }, line.Skip(2).Take(3));
             }
             string text = Pdf.Text(pdf);
             Assert.Contains("Hello World", text);
