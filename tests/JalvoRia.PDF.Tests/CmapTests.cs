@@ -23,6 +23,8 @@ namespace JalvoRia.PDF.Tests
         [Theory]
         [InlineData("IPAGothic", "日本語のテキスト", "UniJIS-UCS2-H")]
         [InlineData("NanumGothic", "한국어텍스트", "UniKS-UCS2-H")]
+        [InlineData("SimSun", "简体中文文本", "UniGB-UCS2-H")]
+        [InlineData("MingLiU", "繁體中文文字", "UniCNS-UCS2-H")]
         public void CjkTextWithoutEmbedding(string fontName, string text, string encoding)
         {
             string path = Draw(fontName, text);
