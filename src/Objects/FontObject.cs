@@ -379,10 +379,10 @@ namespace JalvoRia.PDF.Objects
 		{
 			width = 0;
 			StringBuilder sb = new StringBuilder();
-			string text2 = "";
+			string text2 = null;
 			foreach(string text1 in text.Replace("\r", "").Split('\n')) {
 				int w = 0;
-				if(text2 != "") {
+				if(text2 != null) {
 					sb.Append(text2 + " 1 TL T*\n");
 				}
 				text2 = SetUseText(text1, res, out w);

@@ -80,7 +80,7 @@ namespace JalvoRia.PDF.Tests
         {
             Document doc = new Document();
             var g = NewPage(doc);
-            g.DrawString("Hello\nWorld", new System.Drawing.Font("DejaVu Sans", 20), Brushes.Black, 30, 40);
+            g.DrawString("Hello\n\nWorld", new System.Drawing.Font("DejaVu Sans", 20), Brushes.Black, 30, 40);
 
             string pdf = Pdf.Write(doc);
             Assert.Matches(@"DejaVuSans\s+TrueType\s+WinAnsi\s+no", Pdf.Run("pdffonts", pdf));
@@ -88,7 +88,7 @@ namespace JalvoRia.PDF.Tests
             Assert.InRange(hello[0], 29.5f, 30.5f);
             Assert.InRange(hello[1], 39.5f, 40.5f);     // the line's top at y
             Assert.InRange(world[0], 29.5f, 30.5f);
-            Assert.InRange(world[1], 59.5f, 60.5f);     // one em below
+            Assert.InRange(world[1], 79.5f, 80.5f);     // an em a line, the blank one too
         }
 
         /// <summary>IPAGothic has no bold or italic face: embedded, both are emulated.</summary>
