@@ -393,7 +393,7 @@ namespace JalvoRia.PDF.Font
 			return 1;
 		}
 
-		private static byte[] ReadBytes(Stream strm, long off, int len)
+		internal static byte[] ReadBytes(Stream strm, long off, int len)
 		{
 			byte[] buf = new byte[len];
 			strm.Seek(off, SeekOrigin.Begin);

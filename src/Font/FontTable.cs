@@ -46,19 +46,7 @@ namespace JalvoRia.PDF.Font
 		{
 			m_CheckSum = checkSum;
 			m_Length = len;
-			byte[] buf = new byte[len];
-			strm.Seek(off, SeekOrigin.Begin);
-			int pos = 0;
-			while(pos < len)
-			{
-				int n = strm.Read(buf, pos, len - pos);
-				if(n <= 0)
-				{
-					throw new Exception.ErrIncorrectFontData();
-				}
-				pos += n;
-			}
-			m_Stream = new MemoryStream(buf, false);
+			m_Stream = new MemoryStream(FontReader.ReadBytes(strm, off, len), false);
 		}
 
 		public byte[] Read()
