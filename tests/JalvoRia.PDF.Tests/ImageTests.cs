@@ -158,6 +158,7 @@ namespace JalvoRia.PDF.Tests
             string pdf = Pdf.Write(doc);
 
             Assert.Equal(expected, string.Join(";", Images(pdf).Select(r => r[0])));
+            Pdf.Run("qpdf", "--check", pdf);    // a GIF's colour space left behind is written as null
             // no mask: the transparent part is drawn in its colour (libgdiplus keeps none under alpha 0)
             AssertRendered(pdf, Color.Blue, Color.Lime, format == "Png" ? Color.Black : Color.Red);
         }
