@@ -79,14 +79,14 @@ namespace JalvoRia.PDF.Drawing
 			state.TState.TextRenderMode = top.TState.TextRenderMode;
 			m_States.Push(state);
 			m_SavedTransforms.Push(new object[] { m_Transform.TransformMatrix, m_StreamMatrix.Clone(), m_PageUnit, m_PageScale });
-			m_Writer.Write("q\n");
+			Writer.Write("q\n");
 		}
 
 		public void Restore()
 		{
 			if(m_SavedTransforms.Count == 0) return;
 			m_States.Pop();
-			m_Writer.Write("Q\n");
+			Writer.Write("Q\n");
 
 			object[] saved = (object[])m_SavedTransforms.Pop();
 			m_StreamMatrix = (System.Drawing.Drawing2D.Matrix)saved[1];
@@ -105,13 +105,13 @@ namespace JalvoRia.PDF.Drawing
 		public void DrawLine(Pen pen, float x1, float y1, float x2, float y2)
 		{
 			SetPen(pen);
-			m_Writer.Write(F(x1) + " " + F(y1) + " m " + F(x2) + " " + F(y2) + " l S\n");
+			Writer.Write(F(x1) + " " + F(y1) + " m " + F(x2) + " " + F(y2) + " l S\n");
 		}
 
 		public void DrawRectangle(Pen pen, float x, float y, float width, float height)
 		{
 			SetPen(pen);
-			m_Writer.Write(F(x) + " " + F(y) + " " + F(width) + " " + F(height) + " re S\n");
+			Writer.Write(F(x) + " " + F(y) + " " + F(width) + " " + F(height) + " re S\n");
 		}
 
 		public void FillRectangle(Brush brush, float x, float y, float width, float height)
@@ -124,10 +124,10 @@ namespace JalvoRia.PDF.Drawing
 			{
 				short dpi = (m_Graphics == null) ? (short)96 : (short)m_Graphics.DpiX;
 				PatternObject pattern = m_Page.Resource.UsePatternObject((TextureBrush)brush, dpi);
-				m_Writer.Write("/Pattern cs /" + pattern.Name + " scn\n");
+				Writer.Write("/Pattern cs /" + pattern.Name + " scn\n");
 				m_States.TopElement.PaintColor = Color.Empty;	// the colour space is no longer DeviceRGB
 			}
-			m_Writer.Write(F(x) + " " + F(y) + " " + F(width) + " " + F(height) + " re f\n");
+			Writer.Write(F(x) + " " + F(y) + " " + F(width) + " " + F(height) + " re f\n");
 		}
 
 		public void DrawString(string s, System.Drawing.Font font, Brush brush, float x, float y)
@@ -160,24 +160,24 @@ namespace JalvoRia.PDF.Drawing
 				text = text.Replace(" 1 TL T*\n", " " + F(ITALIC_SLANT) + " -1 Td\n");
 			}
 
-			m_Writer.Write("BT\n");
+			Writer.Write("BT\n");
 			if(state.TState.TextRenderMode != mode)
 			{
-				m_Writer.Write(mode.ToString(CultureInfo.InvariantCulture) + " Tr\n");
+				Writer.Write(mode.ToString(CultureInfo.InvariantCulture) + " Tr\n");
 				state.TState = new TextState();
 				state.TState.TextRenderMode = mode;
 			}
 			float baseLine = y + fontObj.BaseLine * size / 1000f;
-			m_Writer.Write(F(size) + " 0 " + F(slant) + " " + F(-size) + " " + F(x) + " " + F(baseLine) + " Tm\n");
-			m_Writer.Write(text);
-			m_Writer.Write("\nET\n");
+			Writer.Write(F(size) + " 0 " + F(slant) + " " + F(-size) + " " + F(x) + " " + F(baseLine) + " Tm\n");
+			Writer.Write(text);
+			Writer.Write("\nET\n");
 		}
 
 		public void DrawImage(Image image, float x, float y, float width, float height)
 		{
 			ImageObject img = m_Page.Resource.UseImageObject(new ImageBinary(image));
 			// image space is y up: flip it back inside the y-down page
-			m_Writer.Write("q " + F(width) + " 0 0 " + F(-height) + " " + F(x) + " " + F(y + height) + " cm /" + img.Name + " Do Q\n");
+			Writer.Write("q " + F(width) + " 0 0 " + F(-height) + " " + F(x) + " " + F(y + height) + " cm /" + img.Name + " Do Q\n");
 		}
 
 		public void SetClip(System.Drawing.Region region)
@@ -188,11 +188,11 @@ namespace JalvoRia.PDF.Drawing
 				for(int i = 0; i < path.Count; i++)
 				{
 					Point pt = (Point)path[i];
-					m_Writer.Write(F((float)pt.X / CLIP_MAGNIFICATION) + " " + F((float)pt.Y / CLIP_MAGNIFICATION) + ((i == 0) ? " m\n" : " l\n"));
+					Writer.Write(F((float)pt.X / CLIP_MAGNIFICATION) + " " + F((float)pt.Y / CLIP_MAGNIFICATION) + ((i == 0) ? " m\n" : " l\n"));
 				}
-				m_Writer.Write("h\n");
+				Writer.Write("h\n");
 			}
-			m_Writer.Write("W n\n");
+			Writer.Write("W n\n");
 		}
 		#endregion
 
@@ -211,7 +211,7 @@ namespace JalvoRia.PDF.Drawing
 			if(diff.IsIdentity) return;
 
 			float[] el = diff.Elements;
-			m_Writer.Write(F(el[0]) + " " + F(el[1]) + " " + F(el[2]) + " " + F(el[3]) + " " + F(el[4]) + " " + F(el[5]) + " cm\n");
+			Writer.Write(F(el[0]) + " " + F(el[1]) + " " + F(el[2]) + " " + F(el[3]) + " " + F(el[4]) + " " + F(el[5]) + " cm\n");
 		}
 
 		private static float GetUnitScale(GraphicsUnit unit)
@@ -235,7 +235,7 @@ namespace JalvoRia.PDF.Drawing
 			if(state.MilterLimit != pen.MiterLimit)
 			{
 				state.MilterLimit = pen.MiterLimit;
-				m_Writer.Write(F(pen.MiterLimit) + " M\n");
+				Writer.Write(F(pen.MiterLimit) + " M\n");
 			}
 
 			float[] pattern = null;
@@ -260,7 +260,7 @@ namespace JalvoRia.PDF.Drawing
 				state.DashOffset = offset;
 				string s = "[";
 				for(int i = 0; i < dash.Length; i++) s += ((i == 0) ? "" : " ") + F(dash[i]);
-				m_Writer.Write(s + "] " + F(offset) + " d\n");
+				Writer.Write(s + "] " + F(offset) + " d\n");
 			}
 		}
 
@@ -281,7 +281,7 @@ namespace JalvoRia.PDF.Drawing
 			GraphicState state = m_States.TopElement;
 			if(state.LineWidth == width) return;
 			state.LineWidth = width;
-			m_Writer.Write(F(width) + " w\n");
+			Writer.Write(F(width) + " w\n");
 		}
 
 		private void SetStrokeColor(Color color)
@@ -289,7 +289,7 @@ namespace JalvoRia.PDF.Drawing
 			GraphicState state = m_States.TopElement;
 			if(state.StrokeColor.ToArgb() == color.ToArgb() && !state.StrokeColor.IsEmpty) return;
 			state.StrokeColor = color;
-			m_Writer.Write(RGB(color) + " RG\n");
+			Writer.Write(RGB(color) + " RG\n");
 		}
 
 		private void SetFillColor(Color color)
@@ -302,7 +302,7 @@ namespace JalvoRia.PDF.Drawing
 
 		private void WriteFillColor(Color color)
 		{
-			m_Writer.Write(RGB(color) + " rg\n");
+			Writer.Write(RGB(color) + " rg\n");
 		}
 
 		private static string RGB(Color color)

@@ -60,14 +60,18 @@ namespace JalvoRia.PDF.Tests
             using (FileStream fs = File.Create(path))
             {
                 Writer writer = new Writer(doc, fs);
-                doc.Pages.CreatePage().GetGraphics().DrawLine(Pens.Black, 10, 10, 100, 100);
+                JalvoRia.PDF.Drawing.Graphics g = doc.Pages.CreatePage().GetGraphics();
+                g.DrawString("kept", new System.Drawing.Font("DejaVu Sans", 12), Brushes.Black, 72, 100);
                 doc.Pages.CreatePage();
                 writer.Flush();
+                Exception e = Assert.Throws<Exception.ErrAlreadyProcess>(() => g.DrawLine(Pens.Black, 0, 0, 10, 10));
+                Assert.Equal("The page has already been written; it can no longer be drawn on.", e.Message);
                 doc.Pages.CreatePage().GetGraphics().DrawLine(Pens.Red, 10, 10, 100, 100);
                 writer.Close();
             }
             Pdf.Run("qpdf", "--check", path);
             Assert.Contains("Pages:           3", Pdf.Run("pdfinfo", path));
+            Assert.Contains("kept", Pdf.Text(path));
         }
     }
 }
