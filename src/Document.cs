@@ -33,7 +33,7 @@ namespace JalvoRia.PDF {
             get { return m_Encrypt; }
             set { 
                 m_Encrypt = value;
-                if (m_Info == null) this.Objects.Add(m_Encrypt);
+                this.Objects.Add(m_Encrypt);
             }
         }
         public string[][] EUDCFiles {

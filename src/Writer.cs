@@ -66,7 +66,7 @@ namespace JalvoRia.PDF
                         {
                             if ((m_Document.Encrypt != null) && m_Document.Encrypt.IsEncrypt)
                             {
-                                if ((obj.Number == 3) && (obj.ToString().IndexOf("(Encrypt)") > 0))
+                                if ((obj.Number == m_Document.Encrypt.Number) && (obj.ToString().IndexOf("(Encrypt)") > 0))
                                 {
                                     m_Document.Encrypt.WriteDictionary(m_Stream);
                                     continue;
@@ -142,7 +142,7 @@ namespace JalvoRia.PDF
                     {
                         if ((m_Document.Encrypt != null) && m_Document.Encrypt.IsEncrypt)
                         {
-                            if ((obj.Number == 3) && (obj.ToString().IndexOf("(Encrypt)") > 0))
+                            if ((obj.Number == m_Document.Encrypt.Number) && (obj.ToString().IndexOf("(Encrypt)") > 0))
                             {
                                 m_Document.Encrypt.WriteDictionary(m_Stream);
                                 continue;
@@ -436,7 +436,7 @@ namespace JalvoRia.PDF
                     if (Regex.Match(sjisStr, "[\x0-\x19]").Success)
                     {
                         sb.Append("<");
-                        foreach (byte b in bytes)
+                        foreach (byte b in eo.Encrypt(bytes, false, true))
                         {
                             sb.AppendFormat("{0:X2}", b);
                         }
@@ -448,7 +448,7 @@ namespace JalvoRia.PDF
                     {
                         bytes = encSJIS.GetBytes("(");
                         strm.Write(bytes, 0, bytes.Length);
-                        string str = obj.Value.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)");
+                        string str = obj.Value;
                         bytes = Encoding.BigEndianUnicode.GetBytes(str);
                         bytes = eo.Encrypt(bytes, true);
                         strm.Write(bytes, 0, bytes.Length);
@@ -461,7 +461,7 @@ namespace JalvoRia.PDF
                     // 2 バイトフォントの処理
                     bytes = encSJIS.GetBytes("(");
                     strm.Write(bytes, 0, bytes.Length);
-                    string str = obj.Value.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)");
+                    string str = obj.Value;
                     bytes = Encoding.BigEndianUnicode.GetBytes(str);
                     bytes = eo.Encrypt(bytes, true);
                     strm.Write(bytes, 0, bytes.Length);
@@ -556,6 +556,7 @@ namespace JalvoRia.PDF
                 if ((m_Encrypt != null) && (m_Encrypt.IsEncrypt))
                 {
                     m_Encrypt.ObjectID = m_Number;
+                    Array.Resize(ref streamBytes, nLength);
                     streamBytes = m_Encrypt.Encrypt(streamBytes, false, true);
                     nLength = streamBytes.Length;
                     Dictionary["Length"] = (long)nLength;

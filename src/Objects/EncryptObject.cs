@@ -113,7 +113,8 @@ namespace JalvoRia.PDF.Objects
 				return null;
 			}
 
-			return Encoding.BigEndianUnicode.GetString(Encrypt(writeData, true));
+			byte[] encryptedData = Encrypt(writeData, true);
+			return (encryptedData == null) ? null : Encoding.GetEncoding("iso-8859-1").GetString(encryptedData);
 		}
 
 		/// <summary>
@@ -321,7 +322,7 @@ namespace JalvoRia.PDF.Objects
 			}
 
 			uint p = uint.MaxValue;
-			bool encryptMetadata = this.m_EncryptMetadata;
+			bool encryptMetadata = this.m_EncryptMetadata || (encLevel == 4);
 			p &= 0xFFFFFFFC;
 
 			if (!string.IsNullOrEmpty(m_OwnerPassword))
@@ -404,7 +405,7 @@ namespace JalvoRia.PDF.Objects
 			UValueByte.AddRange(PValue);
 			UValueByte.AddRange(fileIDByte);
 
-			if (encLevel >= 3 && encryptMetadata == false)
+			if (encLevel >= 4 && encryptMetadata == false)
 			{
 				UValueByte.AddRange(new byte[] { 0xff, 0xff, 0xff, 0xff });
 			}
@@ -801,11 +802,10 @@ namespace JalvoRia.PDF.Objects
 				}
 			}
 
-			Encoding encoderUnicode = Encoding.Unicode;
-			Dictionary["O"] = "(" + encoderUnicode.GetString(m_ParamO) + ")";
+			Dictionary["O"] = "<" + GetByteToHexString(m_ParamO) + ">";
 			Dictionary["P"] = m_ParamP;
 			Dictionary["R"] = m_ParamR;
-			Dictionary["U"] = "(" + encoderUnicode.GetString(m_ParamU) + ")";
+			Dictionary["U"] = "<" + GetByteToHexString(m_ParamU) + ">";
 			Dictionary["V"] = m_ParamV;
 
 			switch (m_ParamV)
@@ -821,7 +821,26 @@ namespace JalvoRia.PDF.Objects
 					Dictionary["Length"] = length;
 					break;
 				case 4:
-					Dictionary["Length"] = 16;
+				case 5:
+					DictionaryObject stdCF = new DictionaryObject();
+					stdCF["CFM"] = (m_ParamV == 5) ? "/AESV3" : ((m_PDFEncryptionType == EncryptionType.Acrobat7_AES_128) ? "/AESV2" : "/V2");
+					stdCF["Type"] = "/CryptFilter";
+					stdCF["Length"] = m_PasswordLength;
+					stdCF["AuthEvent"] = "/DocOpen";
+					DictionaryObject cf = new DictionaryObject();
+					cf["StdCF"] = stdCF;
+					Dictionary["CF"] = cf;
+					if (m_ParamV == 5)
+					{
+						Dictionary["OE"] = "<" + GetByteToHexString(m_ParamOE) + ">";
+						Dictionary["UE"] = "<" + GetByteToHexString(m_ParamUE) + ">";
+						Dictionary["Perms"] = "<" + GetByteToHexString(m_ParamPerms) + ">";
+					}
+					Dictionary["StmF"] = "/StdCF";
+					Dictionary["StrF"] = "/StdCF";
+					Dictionary["Filter"] = "/Standard";
+					Dictionary["Length"] = m_PasswordLength * 8;
+					Dictionary["EncryptMetadata"] = "true";
 					break;
 			}
 		}
