@@ -110,7 +110,10 @@ namespace JalvoRia.PDF.Drawing
 
 		public object Clone()
 		{
-			return (Matrix)this.MemberwiseClone();
+			Matrix matrix = (Matrix)this.MemberwiseClone();
+			matrix._innerMatrix = _innerMatrix.Clone();
+			matrix._transformMatrix = _transformMatrix.Clone();
+			return matrix;
 		}
 
 		/// <summary>
@@ -134,7 +137,7 @@ namespace JalvoRia.PDF.Drawing
 		/// </summary>
 		public void Multiply(Matrix matrix, MatrixOrder order)
 		{
-			Multiply(matrix._innerMatrix.Clone(), order);
+			Multiply(matrix._transformMatrix.Clone(), order);
 		}
 
 

@@ -153,6 +153,7 @@ namespace JalvoRia.PDF.Tests
         [InlineData("multiply")]
         [InlineData("reset")]
         [InlineData("millimeter")]
+        [InlineData("clone")]
         public void TransformsMoveAFillAsSystemDrawingDoes(string steps)
         {
             Document doc = new Document();
@@ -179,6 +180,9 @@ namespace JalvoRia.PDF.Tests
                         g.Transform.Reset(); sd.ResetTransform();
                         g.PageUnit = GraphicsUnit.Millimeter; sd.PageUnit = GraphicsUnit.Millimeter;
                         translate(20, 40);
+                        break;
+                    case "clone":   // moving and disposing a clone leaves the page's transform alone
+                        using (JalvoRia.PDF.Drawing.Matrix c = (JalvoRia.PDF.Drawing.Matrix)g.Transform.Clone()) c.Translate(50, 50);
                         break;
                 }
                 g.FillRectangle(Brushes.Red, 0, 0, 10, 10);
