@@ -25,7 +25,10 @@ namespace JalvoRia.PDF.Drawing
 
 		public object Clone()
 		{
-			return MemberwiseClone();
+			GraphicState state = (GraphicState)MemberwiseClone();
+			state.TState = new TextState();
+			state.TState.TextRenderMode = TState.TextRenderMode;
+			return state;
 		}
 	}
 
