@@ -128,6 +128,13 @@ namespace JalvoRia.PDF.Tests
             Assert.Contains("emrtext EMRTEXT = {", shown);
             Assert.Contains("nChars = 4 (00000004)", shown);
             Assert.Contains("strText = Text", shown);
+
+            MemoryStream fontEmf = new MemoryStream();     // a font of height 0, the default size
+            Record(new BinaryWriter(fontEmf), RecordType.EMR_EXTCREATEFONTINDIRECTW, Body(b => { b.Write(1u); b.Write(new byte[28]); b.Write(Encoding.Unicode.GetBytes("DejaVu Sans".PadRight(32, '\0'))); }));
+            fontEmf.Position = 0;
+            JalvoRia.PDF.Drawing.EMF.Document fonts = JalvoRia.PDF.Drawing.EMF.Reader.Read(fontEmf, null);
+            Assert.Equal("DejaVu Sans", Assert.IsType<EMR_EXTCREATEFONTINDIRECTW>(fonts[0]).elfw.lfFaceName);
+            fonts.Play(new Document().Pages.CreatePage().GetGraphics());
         }
 
         [Fact]

@@ -29,6 +29,10 @@ namespace JalvoRia.PDF.Drawing.EMF
 
 		public void Dispose()
 		{
+			foreach(Records.Record rec in InnerList)
+			{
+				rec.Dispose();
+			}
 		}
 
 		Records.Record IDocument.GetObject(int id)

@@ -11,12 +11,21 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 		public uint ihFont = 0;
 		public LOGFONT elfw;
 		private System.Drawing.Font m_Font;
+		private const float DEFAULT_HEIGHT = 16f;	// pixels, the height of GDI's system font
+
+		public override void Dispose()
+		{
+			if (m_Font != null) m_Font.Dispose();
+			m_Font = null;
+			base.Dispose();
+		}
 
 		public override void Play(Graphics g)
 		{
 			if (m_Font == null)
 			{
 				float size = Math.Abs(elfw.lfHeight);
+				if (size == 0) size = DEFAULT_HEIGHT;	// height 0 asks for the default height
 				System.Drawing.FontStyle style = System.Drawing.FontStyle.Regular;
 				if (elfw.lfItalic != 0)
 				{

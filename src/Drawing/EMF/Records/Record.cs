@@ -24,7 +24,7 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 			get {return m_ObjectID;}
 		}
 
-		public void Dispose()
+		public virtual void Dispose()
 		{
 			m_Document = null;
 		}
@@ -310,7 +310,7 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 			// lfFaceName
 			{
 				m_lfFaceName = System.Text.Encoding.Unicode.GetString(buf, pos, 64);
-				m_lfFaceName = m_lfFaceName.Substring(0, m_lfFaceName.IndexOf('\0'));
+				if( m_lfFaceName.IndexOf('\0') >= 0 ) m_lfFaceName = m_lfFaceName.Substring(0, m_lfFaceName.IndexOf('\0'));
 				read = 72;
 				pos  += read;
 				size += read;
