@@ -15,13 +15,13 @@ namespace JalvoRia.PDF.Drawing.EMF
 			string assmName = typeof( Records.Record ).ToString();
 			assmName = assmName.Substring(0, assmName.LastIndexOf(".")+1);
 
-			while( strm.Read(buf, 0, 8) == 8 )
+			while( ReadFull(strm, buf, 8) == 8 )
 			{
 				int type = System.BitConverter.ToInt32(buf, 0);
 				int size = System.BitConverter.ToInt32(buf, 4) - 0x08;
 
 				if( buf.Length < size ) buf = new byte[size + 4096];
-				strm.Read(buf, 0, size);
+				ReadFull(strm, buf, size);
 
 				System.Type t = System.Type.GetType(assmName+((Records.RecordType)type).ToString());
 				if( t != null )
@@ -52,6 +52,18 @@ namespace JalvoRia.PDF.Drawing.EMF
 				}
 			}
 			return doc;
+		}
+
+		// Stream.Read may give fewer bytes than asked before the end: read until count or the end
+		static int ReadFull(Stream strm, byte[] buf, int count)
+		{
+			int read = 0, n;
+			do
+			{
+				n = strm.Read(buf, read, count - read);
+				read += n;
+			} while( n > 0 && read < count );
+			return read;
 		}
 	}
 }

@@ -148,11 +148,11 @@ namespace JalvoRia.PDF.Drawing.EMF
 				catch
 				{
 					ArrayList aryPoints = new ArrayList();
-					aryPoints.Add(new Point((int)rc.Left, (int)rc.Top));
-					aryPoints.Add(new Point((int)rc.Left, (int)rc.Bottom));
-					aryPoints.Add(new Point((int)rc.Right, (int)rc.Bottom));
-					aryPoints.Add(new Point((int)rc.Right, (int)rc.Top));
-					aryPoints.Add(new Point((int)rc.Left, (int)rc.Top));
+					aryPoints.Add(new Point((int)(rc.Left*magnification), (int)(rc.Top*magnification)));
+					aryPoints.Add(new Point((int)(rc.Left*magnification), (int)(rc.Bottom*magnification)));
+					aryPoints.Add(new Point((int)(rc.Right*magnification), (int)(rc.Bottom*magnification)));
+					aryPoints.Add(new Point((int)(rc.Right*magnification), (int)(rc.Top*magnification)));
+					aryPoints.Add(new Point((int)(rc.Left*magnification), (int)(rc.Top*magnification)));
 					paths.Add(aryPoints);
 				}
 			}
