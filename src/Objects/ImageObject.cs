@@ -81,7 +81,7 @@ namespace JalvoRia.PDF.Objects
         /// <summary>
         /// Gets the Colorspace of the image.
         /// </summary>
-        /// <value>Returns 1, 3, or 4</value>
+        /// <value>Returns 1, 3, or 4 (the color table of a GIF)</value>
         public byte[] ColorSpace
         {
             get { return (byte[])_colorspace.Clone(); }
@@ -259,7 +259,7 @@ namespace JalvoRia.PDF.Objects
         /// <returns>HashCode</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return _baseImage.GetHashCode();
         }
         /// <summary>
         /// Detect Embed Image Type
@@ -456,6 +456,7 @@ namespace JalvoRia.PDF.Objects
                         _parameters = ((BMPHelper)_helper).LoadAlphaImageParameters(istr);
                         if (_parameters == null)
                         {
+                            istr.Position = 0;
                             _parameters = _helper.LoadImageParameters(istr);
                         }
                         else
@@ -485,9 +486,9 @@ namespace JalvoRia.PDF.Objects
             Dictionary["Height"] = _height = _parameters.height;
             Dictionary["BitsPerComponent"] = _bpc = _parameters.bpc;
 
+            _colorspace = _parameters.colorspace;
             if (_parameters.colorspace.Length == 1)
             {
-                _colorspace = _parameters.colorspace;
                 if (_parameters.colorspace[0] == 1)
                 {
                     //gray
@@ -1198,9 +1199,11 @@ namespace JalvoRia.PDF.Objects
             protected void ReadGraphicControlExt(Stream istr)
             {
                 istr.ReadByte(); // block size
-                istr.ReadByte(); // packed fields
+                int packed = istr.ReadByte(); // packed fields
                 GetShort(istr);    // delay time
-                _parameters.TransparentIndex = istr.ReadByte(); // transparent color index
+                int index = istr.ReadByte(); // transparent color index
+                if ((packed & 1) != 0)  // transparent color flag
+                    _parameters.TransparentIndex = index;
                 istr.ReadByte(); // block terminator
             }
             #endregion

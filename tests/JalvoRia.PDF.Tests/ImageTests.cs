@@ -142,6 +142,7 @@ namespace JalvoRia.PDF.Tests
 
             Assert.Equal(expected, string.Join(";", Images(pdf).Select(r => r[0])));
             AssertRendered(pdf, Color.Blue, Color.Lime, Color.FromName(bottomRight));
+            Assert.NotEmpty(doc.Resources.GetImageObject(new ImageBinary(Picture(format))).ColorSpace);
         }
 
         [Theory]
