@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace JalvoRia.PDF.Objects
 {
@@ -79,12 +80,12 @@ namespace JalvoRia.PDF.Objects
         {
             get
             {
-                return System.DateTime.Parse(
-                    ((PDFObject.StringObject)this.Get("CreationDate")).Value);
+                return System.DateTime.ParseExact(
+                    ((PDFObject.StringObject)this.Get("CreationDate")).Value.Substring(2, 14), "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
             }
             set
             {
-                this.Set("CreationDate", value);
+                this.Set("CreationDate", "D:" + new DateTimeOffset(value).ToString("yyyyMMddHHmmsszzz", CultureInfo.InvariantCulture).Replace(':', '\'') + "'");
             }
         }
 

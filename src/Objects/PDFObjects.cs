@@ -421,7 +421,7 @@ namespace JalvoRia.PDF.Objects
 				if ( obj.Number == 0 )
 					obj.m_Number = m_Counter.GetNumber();
 				else
-					m_Counter.SetLastNumber(this.InnerList.Count+1);
+					m_Counter.SetLastNumber(Math.Max(obj.Number, this.InnerList.Count+1));
 			}
 
 			return this.InnerList.Add(obj);

@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Linq;
 using System.IO;
 using JalvoRia.PDF;
 using JalvoRia.PDF.Objects;
@@ -18,6 +19,13 @@ namespace JalvoRia.PDF.Tests
             string path = Pdf.Write(doc);
             Pdf.Run("qpdf", "--check", path);
             Assert.Contains("Pages:           3", Pdf.Run("pdfinfo", path));
+
+            Document other = new Document();
+            other.Objects.Add(doc.Objects[5]);    // an object that keeps its number 5
+            other.Pages.CreatePage();
+            other.Pages.CreatePage();
+            other.Pages.CreatePage();
+            Assert.Equal(6, other.Objects.Cast<PDFObject>().Select(o => o.Number).Distinct().Count());
         }
 
         [Fact]
@@ -43,13 +51,14 @@ namespace JalvoRia.PDF.Tests
             doc.Info.Creator = "Creator";
             doc.Info.Producer = "Producer";
             doc.Pages.CreatePage();
-            string info = Pdf.Run("pdfinfo", Pdf.Write(doc));
+            string info = Pdf.Run("pdfinfo", "-isodates", Pdf.Write(doc));
             Assert.Contains("Title:           A (title)", info);
             Assert.Contains("Author:          Author", info);
             Assert.Contains("Subject:         Subject", info);
             Assert.Contains("Creator:         Creator", info);
             Assert.Contains("Producer:        Producer", info);
-            Assert.Contains("CreationDate:", info);
+            Assert.Matches(@"CreationDate: +\d{4}-\d\d-\d\dT\d\d:\d\d:\d\d", info);
+            Assert.True(System.Math.Abs((System.DateTime.Now - doc.Info.CreationDate).TotalMinutes) < 1);
         }
 
         [Fact]
