@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.Text;
 
 namespace JalvoRia.PDF.Objects
@@ -87,10 +88,10 @@ namespace JalvoRia.PDF.Objects
                     imgHeight = brushImage.Height;
                 }
             }
-            Dictionary["XStep"] = imgWidth;
-            Dictionary["YStep"] = imgHeight;
+            Dictionary["XStep"] = imgWidth.ToString(CultureInfo.InvariantCulture);
+            Dictionary["YStep"] = imgHeight.ToString(CultureInfo.InvariantCulture);
             Dictionary["BBox"] = BBox;
-            string ops = string.Format("q {0} {1} {2} {3} {4} {5} cm /{6} Do Q", new object[] { imgWidth, 0, 0, imgHeight, 0, 0, brushImage.Name });
+            string ops = string.Format(CultureInfo.InvariantCulture, "q {0} {1} {2} {3} {4} {5} cm /{6} Do Q", new object[] { imgWidth, 0, 0, imgHeight, 0, 0, brushImage.Name });
             byte[] opsBytes = System.Text.Encoding.ASCII.GetBytes(ops);
             this.m_MemoryStream.Write(opsBytes, 0, opsBytes.Length);  
         }

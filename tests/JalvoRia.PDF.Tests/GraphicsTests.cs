@@ -4,6 +4,7 @@ using System.Drawing.Drawing2D;
 using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Threading;
 using JalvoRia.PDF;
 using JalvoRia.PDF.Objects;
 using Xunit;
@@ -117,14 +118,27 @@ namespace JalvoRia.PDF.Tests
                 tg.Clear(Color.Lime);
             }
             Document doc = new Document();
-            var g = NewPage(doc);
-            g.FillRectangle(new TextureBrush(tile), 50, 50, 100, 100);
-
-            string pdf = Pdf.Write(doc);
-            Assert.Contains("/PatternType 1", Pdf.Run("qpdf", "--qdf", "--object-streams=disable", pdf, "-"));
-            Bitmap bmp = Render(pdf);
-            AssertPixel(Color.Lime, bmp, 100, 100);
-            AssertPixel(Color.White, bmp, 30, 100);
+            PageObject page = doc.Pages.CreatePage();
+            page.PaperSize = new SizeF(200, 200);
+            Bitmap printer = new Bitmap(1, 1);
+            printer.SetResolution(192, 192);    // a printer's dpi: the step is 8 * 0.96
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");    // a comma decimal separator
+            try
+            {
+                page.GetGraphics(System.Drawing.Graphics.FromImage(printer)).FillRectangle(new TextureBrush(tile), 50, 50, 100, 100);
+                string pdf = Pdf.Write(doc);
+                string qdf = Pdf.Run("qpdf", "--qdf", "--object-streams=disable", pdf, "-");
+                Assert.Contains("/PatternType 1", qdf);
+                Assert.Contains("q 7.68 0 0 7.68 0 0 cm", qdf);
+                Bitmap bmp = Render(pdf);
+                AssertPixel(Color.Lime, bmp, 100, 100);
+                AssertPixel(Color.White, bmp, 30, 100);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
