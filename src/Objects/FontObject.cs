@@ -229,7 +229,9 @@ namespace JalvoRia.PDF.Objects
 			isSetFontData = true;
 
 			if(m_StandardFont) {
-				Dictionary["FontDescriptor"] = new FontDescriptorObject(m_FontReader);
+				FontDescriptorObject fontDescriptor = new FontDescriptorObject(m_FontReader);
+				m_PDFObjectCollection.Add(fontDescriptor);
+				Dictionary["FontDescriptor"] = new ReferenceObject(fontDescriptor);
 				return;
 			}
 			if(m_Embed) {
@@ -440,7 +442,7 @@ namespace JalvoRia.PDF.Objects
 
 											if(ordering != 0 && AdobeCmap.GetCode(c1, ordering) == 0) {
 												ordering = 0;
-												font.m_UseChars.Remove(c1);
+												font.m_UseChars.Remove(c);
 												continue;
 											}
 											isAnci = true;
@@ -638,17 +640,20 @@ namespace JalvoRia.PDF.Objects
 								} else if(namePair[0].ToLower().IndexOf(".ttf") != -1) {
 									string fn = (string)hash[namePair[0]];
 									if(fn == null) {
+										FontReader fontReader = null;
 										try {
-											FontReader fontReader = new FontReader(namePair[0], null, fontFiles);
+											fontReader = new FontReader(namePair[0], null, fontFiles);
 											fontReader.Load(false);
 											font = new System.Drawing.Font(fontReader.FullName, 10);
 											fn = font.Name;
 											fontReader.Dispose();
 											font.Dispose();
 											hash.Add(namePair[0], fn);
-										} catch {}
+										} catch {
+											if(fontReader != null) { fontReader.Dispose(); }
+										}
 									}
-									nameList.Add(fn);
+									if(fn != null) { nameList.Add(fn); }
 								}
 							}
 							try {
@@ -661,6 +666,7 @@ namespace JalvoRia.PDF.Objects
 								font.Dispose();
 							} catch {}
 						}
+						key.Close();
 					}
 				}
 				if((string[])s_LinkFontNames[fontName] != null) {

@@ -345,7 +345,7 @@ namespace JalvoRia.PDF.Objects
                             {
                                 if (gaijiFile[1] == null || gaijiFile[1] == "")
                                 {
-                                    hs.Add(gaijiFile[0], null);
+                                    hs[gaijiFile[0]] = null;
                                 }
                                 continue;
                             }
@@ -398,6 +398,7 @@ namespace JalvoRia.PDF.Objects
                                 
                             }
                         }
+                        regKey.Close();
                     }
                 }
                 
