@@ -93,6 +93,11 @@ namespace JalvoRia.PDF.Font
 
 		public int GetWidth(int idx)
 		{
+			// 等幅部分(numberOfHMetrics以降)のグリフは最後の項目の幅
+			if(idx >= m_prevHMetricCount)
+			{
+				idx = m_prevHMetricCount - 1;
+			}
 			if(idx < 0 || idx >= m_prevHMetricCount)
 			{
 				return -1;
@@ -790,11 +795,11 @@ namespace JalvoRia.PDF.Font
 				}
 				else
 				{
-					if(m_MaxIndex < newIdx)
-					{
-						m_MaxIndex = newIdx;
-					}
-					m_leftSideBearing.Add(newIdx, m_FontReader.hmtx.Read(m_prevHMetricCount*4 + (idx-m_prevHMetricCount)*2, 2));
+					// 等幅部分のグリフも後に他のグリフが続くので、最後の幅と自身のleftSideBearingで完全な項目にする
+					byte[] data = m_FontReader.hmtx.Read((m_prevHMetricCount-1)*4, 4);
+					Array.Copy(m_FontReader.hmtx.Read(m_prevHMetricCount*4 + (idx-m_prevHMetricCount)*2, 2), 0, data, 2, 2);
+					m_Datas.Add(data);
+					m_HheaTable.prevHMetricCount++;
 				}
 			}
 
@@ -865,71 +870,81 @@ namespace JalvoRia.PDF.Font
 					else
 					{
 						glyphIdx = cmap.GetGlyphIndex(useChars[i]);
+						// 新しい番号には、処理済みのグリフでも必ず割り当てる
+						num2idx.Add(glyphIdxs[i], glyphIdx);
 						// これまでに処理済みのならスルー
 						if(hash.Contains(glyphIdx))
 						{
 							continue;
 						}
-						num2idx.Add(glyphIdxs[i], glyphIdx);
 					}
 					if(!hash.Contains(glyphIdx))
 					{
 						hash.Add(glyphIdx, glyphIdxs[i]);
-						byte[] data = m_FontReader.glyf.GetData(glyphIdx);
-						if(data.Length != 0 && BitConverter2.ToInt16(data, 0) == -1)
+						// 部品がまたcompositeなら、その部品も続けて処理する
+						ArrayList parts = new ArrayList();
+						parts.Add(glyphIdx);
+						for(int n = 0; n < parts.Count; n++)
 						{
-							// compositeで使われているなら、変更して再書き込み
-							int pos = 10;
-							short flag;
-							do
+							glyphIdx = (int)parts[n];
+							byte[] data = m_FontReader.glyf.GetData(glyphIdx);
+							if(data.Length != 0 && BitConverter2.ToInt16(data, 0) == -1)
 							{
-								flag = BitConverter2.ToInt16(data, pos);
-								pos += 2;
-								int oldIdx = BitConverter2.ToUInt16(data, pos);
-								obj = hash[oldIdx];
-								if(m_DontOptimize)
+								// compositeで使われているなら、変更して再書き込み
+								int pos = 10;
+								short flag;
+								do
 								{
-									if(obj == null)
+									flag = BitConverter2.ToInt16(data, pos);
+									pos += 2;
+									int oldIdx = BitConverter2.ToUInt16(data, pos);
+									obj = hash[oldIdx];
+									if(m_DontOptimize)
 									{
-										m_NewGlyph.Add(oldIdx);
-										hash.Add(oldIdx, oldIdx);
+										if(obj == null)
+										{
+											parts.Add(oldIdx);
+											m_NewGlyph.Add(oldIdx);
+											hash.Add(oldIdx, oldIdx);
+										}
+									}
+									else
+									{
+										if(obj == null)
+										{
+											parts.Add(oldIdx);
+											lastNum++;
+											hash.Add(oldIdx, lastNum);
+											num2idx.Add(lastNum, oldIdx);
+											obj = lastNum;
+										}
+										BitConverter2.SetBytes(data, pos, (ushort)(int)obj);
+									}
+									pos += 2;
+									if((flag & 1) != 0)
+									{
+										pos += 4;
+									}
+									else
+									{
+										pos += 2;
+									}
+									if((flag & 8) != 0)
+									{
+										pos += 2;
+									}
+									else if((flag & 64) != 0)
+									{
+										pos += 4;
+									}
+									else if((flag & 128) != 0)
+									{
+										pos += 8;
 									}
 								}
-								else
-								{
-									if(obj == null)
-									{
-										lastNum++;
-										hash.Add(oldIdx, lastNum);
-										num2idx.Add(lastNum, oldIdx);
-										obj = lastNum;
-									}
-									BitConverter2.SetBytes(data, pos, (ushort)(int)obj);
-								}
-								pos += 2;
-								if((flag & 1) != 0)
-								{
-									pos += 4;
-								}
-								else
-								{
-									pos += 2;
-								}
-								if((flag & 8) != 0)
-								{
-									pos += 2;
-								}
-								else if((flag & 64) != 0)
-								{
-									pos += 4;
-								}
-								else if((flag & 128) != 0)
-								{
-									pos += 8;
-								}
+								while((flag & (1<<5)) != 0);
+								m_CompositeData.Add(glyphIdx, data);
 							}
-							while((flag & (1<<5)) != 0);
-							m_CompositeData.Add(glyphIdx, data);
 						}
 					}
 				}

@@ -61,6 +61,16 @@ namespace JalvoRia.PDF.Tests
             Assert.Contains("日本語テキスト", text);
             Assert.Contains("繁體中文", text);
             Pdf.Run("qpdf", "--check", pdf);
+
+            // a 1.5 file numbers the subset's glyphs anew and must draw as a 1.3 one: ı is also a part of î, a part
+            // of ǖ is itself composite, and the glyphs of DejaVu Sans Mono are in the monospaced tail of hmtx
+            string[] png = new[] { "1.3", "1.5" }.Select(v =>
+            {
+                string file = Write(d => { d.Resources.EmbedFonts = new[] { "*" }; d.Version = v; }, F("DejaVu Sans Mono"), "îı ǖ");
+                Pdf.Run("pdftoppm", "-r", "72", "-png", "-singlefile", file, file);
+                return file + ".png";
+            }).ToArray();
+            Assert.True(File.ReadAllBytes(png[0]).SequenceEqual(File.ReadAllBytes(png[1])), "the 1.5 subset draws otherwise");
         }
 
         [Fact]
