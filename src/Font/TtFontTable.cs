@@ -400,6 +400,9 @@ namespace JalvoRia.PDF.Font
 				Add(hhea);
 				Add(cmap);			// グリフ数が変わる
 				Add(hmtx);
+				Add(m_FontReader.cvt);		// グリフの命令が使う
+				Add(m_FontReader.fpgm);
+				Add(m_FontReader.prep);
 			}
 		}
 
