@@ -147,7 +147,7 @@ namespace JalvoRia.PDF.Font
         /// </summary>
         public override bool Equals(object obj)
         {
-            return base.Equals(obj);
+            return Equals(obj as UVSString);
         }
 
         /// <summary>
@@ -155,7 +155,10 @@ namespace JalvoRia.PDF.Font
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            int hash = 17;
+            foreach (var ch in internalCodepointList)
+                hash = hash * 31 + (int)ch;
+            return hash;
         }
 
         /// <summary>
