@@ -464,7 +464,7 @@ namespace JalvoRia.PDF.Font
 				else if(platformID == 1 && encodingID == 0)
 				{
 					// Mac Roman; English is language 0
-					others.Add(new string[] {Encoding.GetEncoding(28591).GetString(buf, off, len), (languageID == 0) ? "en" : ""});
+					others.Add(new string[] {Encoding.GetEncoding(10000).GetString(buf, off, len), (languageID == 0) ? "en" : ""});
 				}
 			}
 			list.AddRange(others);
