@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -283,7 +284,7 @@ namespace JalvoRia.PDF
                 }
                 else if (obj != null)
                 {
-                    sb.Append(obj.ToString());
+                    sb.Append(Convert.ToString(obj, CultureInfo.InvariantCulture));
                 }
             }
 
@@ -378,7 +379,7 @@ namespace JalvoRia.PDF
                 }
                 else if (obj != null)
                 {
-                    string str = obj.ToString();
+                    string str = Convert.ToString(obj, CultureInfo.InvariantCulture);
                     if ((str[0] == '(') && (str[str.Length - 1] == ')'))
                     {
                         byte[] bytes = Encoding.ASCII.GetBytes("(");

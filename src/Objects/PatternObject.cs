@@ -88,8 +88,8 @@ namespace JalvoRia.PDF.Objects
                     imgHeight = brushImage.Height;
                 }
             }
-            Dictionary["XStep"] = imgWidth.ToString(CultureInfo.InvariantCulture);
-            Dictionary["YStep"] = imgHeight.ToString(CultureInfo.InvariantCulture);
+            Dictionary["XStep"] = imgWidth;
+            Dictionary["YStep"] = imgHeight;
             Dictionary["BBox"] = BBox;
             string ops = string.Format(CultureInfo.InvariantCulture, "q {0} {1} {2} {3} {4} {5} cm /{6} Do Q", new object[] { imgWidth, 0, 0, imgHeight, 0, 0, brushImage.Name });
             byte[] opsBytes = System.Text.Encoding.ASCII.GetBytes(ops);
