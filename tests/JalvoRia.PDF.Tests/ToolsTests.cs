@@ -174,7 +174,7 @@ namespace JalvoRia.PDF.Tests
             Assert.Equal(-1, s.IndexOf('b'));
             Assert.True(s.Substring(0, 1) + s.Substring(1, 1) + "a" == s);
             Assert.False(new UVSString("\u845B\uD842\uDFB7a") == s);
-            Assert.True(new System.Collections.Generic.HashSet<UVSString> { new UVSString(text) }.Contains(s));
+            Assert.Contains(s, new System.Collections.Generic.HashSet<UVSString> { new UVSString(text) });
         }
 
         [Fact]
