@@ -14,7 +14,7 @@ namespace JalvoRia.PDF.Font
         internal class AdobeCmapKorea1 : AdobeCmapBase
         {
 
-            internal AdobeCmapKorea1() : base(Resource.Ksc_90_h_gb_ksc) { }
+            internal AdobeCmapKorea1() : base(Resource.UniKS_UCS2_H) { }
 
         }
     }

@@ -25,7 +25,7 @@ namespace JalvoRia.PDF.Font
 			get { return GetString("JalvoRia.PDF.Font.Resources.UniCNS-UCS2-H.gz"); }
 		}
 		// Adobe-Korea1 UniKS-UCS2-H
-		internal static string Ksc_90_h_gb_ksc
+		internal static string UniKS_UCS2_H
 		{
 			get { return GetString("JalvoRia.PDF.Font.Resources.UniKS-UCS2-H.gz"); }
 		}
