@@ -1115,7 +1115,7 @@ namespace JalvoRia.PDF.Objects
 						retVal.Add((byte)(0x5c));
 						break;
 					default:
-						retVal.Add((byte)(value[i]));
+						retVal.Add(value[i]);
 						break;
 				}
 			}
