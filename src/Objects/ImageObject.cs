@@ -118,7 +118,7 @@ namespace JalvoRia.PDF.Objects
             set
             {
                 settingFormat = value; 
-                if ((int)value == (int)ImageType.AUTO)
+                if (value == ImageType.AUTO)
                     return;
                 if (_embedFormat.Equals(value))
                     return;
@@ -701,8 +701,8 @@ namespace JalvoRia.PDF.Objects
             {
                 Bitmap image = new Bitmap(istr);
                 PixelFormat pfmt = image.PixelFormat;
-                int w = (int)image.Width;
-                int h = (int)image.Height;
+                int w = image.Width;
+                int h = image.Height;
                 byte[] buffer = new byte[w * h * 3];
                 if (image.PixelFormat.Equals(PixelFormat.Format32bppArgb))
                 {
@@ -770,8 +770,8 @@ namespace JalvoRia.PDF.Objects
             {
                 Bitmap image = new Bitmap(istr);
                 PixelFormat pfmt = image.PixelFormat;
-                int w = (int)image.Width;
-                int h = (int)image.Height;
+                int w = image.Width;
+                int h = image.Height;
                 Byte[] alpha = null;
                 Boolean alphaCheck = false;
                 if (image.PixelFormat.Equals(PixelFormat.Format32bppArgb))
@@ -958,10 +958,10 @@ namespace JalvoRia.PDF.Objects
                     switch (code)
                     {
 
-                        case (int)0x2c:     // Image separator
+                        case 0x2c:     // Image separator
                             ReadImage(istr);
                             break;
-                        case (int)0x21: // extended block
+                        case 0x21: // extended block
                             {
 
                                 code = istr.ReadByte();
@@ -971,7 +971,7 @@ namespace JalvoRia.PDF.Objects
                                     case 0xf9:
                                         ReadGraphicControlExt(istr);
                                         break;
-                                    case (int)0xff:
+                                    case 0xff:
                                         ReadBlock(istr);
                                         Skip(istr);
                                         break;
@@ -1035,7 +1035,7 @@ namespace JalvoRia.PDF.Objects
                 }
                 else
                 {
-                    int pos = m_line_stride * y + (int)(x / (8 / (_parameters.bpc)));
+                    int pos = m_line_stride * y + x / (8 / (_parameters.bpc));
                     int pixel = v << (8 - (_parameters.bpc * (x % (8 / _parameters.bpc))) - _parameters.bpc);
                     m_out[pos] |= (byte)pixel;
                 }
@@ -1050,7 +1050,7 @@ namespace JalvoRia.PDF.Objects
                 short[] prefix = null;
                 byte[] suffix = null;
                 byte[] pixelStack = null;
-                int m_line_stride = (int)(m_width * _parameters.bpc + 7) / 8;
+                int m_line_stride = (m_width * _parameters.bpc + 7) / 8;
                 m_out = new byte[(int)( m_line_stride * _parameters.height)];
                 int pass = 1;
                 int inc = _interlace ? 8 : 1;
