@@ -700,7 +700,6 @@ namespace JalvoRia.PDF.Objects
             public ImageParameters LoadImageParameters(Stream istr)
             {
                 Bitmap image = new Bitmap(istr);
-                PixelFormat pfmt = image.PixelFormat;
                 int w = image.Width;
                 int h = image.Height;
                 byte[] buffer = new byte[w * h * 3];
@@ -769,7 +768,6 @@ namespace JalvoRia.PDF.Objects
             public ImageParameters LoadAlphaImageParameters(Stream istr)
             {
                 Bitmap image = new Bitmap(istr);
-                PixelFormat pfmt = image.PixelFormat;
                 int w = image.Width;
                 int h = image.Height;
                 Byte[] alpha = null;
