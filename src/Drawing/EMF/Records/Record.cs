@@ -56,8 +56,8 @@ namespace JalvoRia.PDF.Drawing.EMF.Records
 
 				if( fi.FieldType.BaseType == typeof(Record) )
 				{
-					ConstructorInfo o = fi.FieldType.GetConstructor(new Type[0]);
-					Record rec = (Record)(new InstanceDescriptor(o, new ArrayList()).Invoke());
+					ConstructorInfo ctor = fi.FieldType.GetConstructor(new Type[0]);
+					Record rec = (Record)(new InstanceDescriptor(ctor, new ArrayList()).Invoke());
 					sz = rec.Read(buf, pos, len);
 					fi.SetValue(this, rec);
 				}
