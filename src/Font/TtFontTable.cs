@@ -374,11 +374,11 @@ namespace JalvoRia.PDF.Font
 
 		public void SetUsedChar(uint[] useChars, int[] glyphIdxs, bool dontOptimize)
 		{
-			var cmap = new WriterMaxpTable(m_FontReader);
+			var maxp = new WriterMaxpTable(m_FontReader);
 			var loca = new WriterLocaTable(m_FontReader);
 			var hhea = new WriterHheaTable(m_FontReader);
 			var hmtx = new WriterHmtxTable(m_FontReader, hhea);
-			var glyf = new WriterGlyfTable(m_FontReader, dontOptimize, useChars, glyphIdxs, cmap, loca, hmtx);
+			var glyf = new WriterGlyfTable(m_FontReader, dontOptimize, useChars, glyphIdxs, maxp, loca, hmtx);
 
 			Add(m_FontReader.head);
 			Add(glyf);
@@ -398,7 +398,7 @@ namespace JalvoRia.PDF.Font
 			else
 			{
 				Add(hhea);
-				Add(cmap);			// グリフ数が変わる
+				Add(maxp);			// グリフ数が変わる
 				Add(hmtx);
 				Add(m_FontReader.cvt);		// グリフの命令が使う
 				Add(m_FontReader.fpgm);
