@@ -419,7 +419,7 @@ namespace JalvoRia.PDF.Font
 			int offBase = (int)strm.Seek(0, SeekOrigin.Current);
 
 			int numTables = m_FontTables.Count;
-			int searchRange = 0;
+			int entrySelector = 0;
 			int tmpNum = 1;
 			for(int i = 0; i < 32; i++)
 			{
@@ -428,9 +428,9 @@ namespace JalvoRia.PDF.Font
 					break;
 				}
 				tmpNum <<= 1;
-				searchRange++;
+				entrySelector++;
 			}
-			searchRange--;
+			entrySelector--;
 
 			int searchLange = tmpNum / 2 * 16;
 			int rangeShift = numTables * 16 - searchLange;
@@ -439,7 +439,7 @@ namespace JalvoRia.PDF.Font
 			BitConverter2.Write(strm, (uint)0x00010000);
 			BitConverter2.Write(strm, (ushort)numTables);
 			BitConverter2.Write(strm, (ushort)(tmpNum / 2 * 16));
-			BitConverter2.Write(strm, (ushort)searchRange);
+			BitConverter2.Write(strm, (ushort)entrySelector);
 			BitConverter2.Write(strm, (ushort)rangeShift);
 
 			int i2 = 0;
