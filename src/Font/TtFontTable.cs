@@ -453,14 +453,14 @@ namespace JalvoRia.PDF.Font
 				int off = (int)strm.Seek(0, SeekOrigin.Current);
 				v.Write(strm);
 				int off2 = (int)strm.Seek(0, SeekOrigin.Current);
-				int off3 = off - offBase;
-				int len3 = off2 - off;
-				offs[i2] = off3;
-				lens[i2] = len3;
+				int tableOff = off - offBase;
+				int tableLen = off2 - off;
+				offs[i2] = tableOff;
+				lens[i2] = tableLen;
 				i2++;
 
 				// 4byteの倍数にそろえる
-				int len = 4-(off3 + len3) % 4;
+				int len = 4-(tableOff + tableLen) % 4;
 				byte[] pads = new byte[len];
 				if(pads.Length != 4)
 				{
