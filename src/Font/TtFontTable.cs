@@ -664,17 +664,17 @@ namespace JalvoRia.PDF.Font
 					int searchRange = 0;
 					int entrySelector = 0;
 
-					int num2 = 2;
-					int num3 = m_SegmentCount;
+					int range = 2;
+					int shiftedCount = m_SegmentCount;
 					for(int i = 0; i < 16; i++)
 					{
-						if((num3 & 1) == 1)
+						if((shiftedCount & 1) == 1)
 						{
 							entrySelector = i;
-							searchRange = num2;
+							searchRange = range;
 						}
-						num3 >>= 1;
-						num2 <<= 1;
+						shiftedCount >>= 1;
+						range <<= 1;
 					}
 
 					int rangeShift = m_SegmentCount*2-searchRange;
