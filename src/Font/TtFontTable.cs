@@ -973,14 +973,14 @@ namespace JalvoRia.PDF.Font
 				{
 					// 昇順にならべて順に書き出す
 					m_NewGlyph.Add(0x10000);
-					int num = 0;
-					int num4 = (int)m_NewGlyph[num++];
+					int nextPos = 0;
+					int nextGlyph = (int)m_NewGlyph[nextPos++];
 					m_NewGlyph.Sort();
 					i = m_FontReader.maxp.numGlyphs;
 					for(int t = 0; t < i; t++)
 					{
 						m_LocaTable.Add(off2);
-						if(t == num4)
+						if(t == nextGlyph)
 						{
 							byte[] ptr = (byte[])m_CompositeData[t];
 							if(ptr == null)
@@ -989,7 +989,7 @@ namespace JalvoRia.PDF.Font
 							}
 							strm.Write(ptr, 0, ptr.Length);
 							off2 += ptr.Length;
-							num4 = (int)m_NewGlyph[num++];
+							nextGlyph = (int)m_NewGlyph[nextPos++];
 						}
 					}
 				}
