@@ -271,10 +271,10 @@ namespace JalvoRia.PDF.Font
 			{
 				byte[] buf4 = new byte[4];
 				m_Stream.Read(buf4, 0, 4);
-				ulong ulong1 = BitConverter2.ToUInt32(buf4, 0);
+				ulong ulCodePageRange1 = BitConverter2.ToUInt32(buf4, 0);
 				m_Stream.Read(buf4, 0, 4);
-				ulong ulong2 = BitConverter2.ToUInt32(buf4, 0);
-				ulCodePageRange = ulong2<<32 | ulong1;
+				ulong ulCodePageRange2 = BitConverter2.ToUInt32(buf4, 0);
+				ulCodePageRange = ulCodePageRange2<<32 | ulCodePageRange1;
 			}
 		}
 	}
