@@ -29,9 +29,9 @@ namespace JalvoRia.PDF.Font
                 var valueVS = (ch & 0x3FC00000) >> 22;
                 UInt32 vs = 0;
                 if (valueVS >= 0 && valueVS <= 0xEF)
-                    vs = (UInt32)(0xE0100 | valueVS);
+                    vs = 0xE0100 | valueVS;
                 else
-                    vs = (UInt32)(0xFE00 | valueVS & 0x0F);
+                    vs = 0xFE00 | valueVS & 0x0F;
 
                 return new UInt32[] { GetBaseCodePoint(ch), vs };
             }
