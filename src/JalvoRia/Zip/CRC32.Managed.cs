@@ -16,7 +16,7 @@ namespace JalvoRia.Zip {
                         for( int i = 0; i < 256; i++ ) {
                             temp = (uint)i;
                             for( int j = 8; j > 0; j-- ) {
-                                if( ( temp & 1 ) == 1 ) temp = (uint)( ( temp >> 1 ) ^ polynomial );
+                                if( ( temp & 1 ) == 1 ) temp = ( temp >> 1 ) ^ polynomial;
                                 else temp >>= 1;
                             }
                             s_CRC32Table[ i ] = temp;
