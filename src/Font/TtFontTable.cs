@@ -271,10 +271,10 @@ namespace JalvoRia.PDF.Font
 			{
 				byte[] buf4 = new byte[4];
 				m_Stream.Read(buf4, 0, 4);
-				ulong ulong1 = BitConverter2.ToUInt32(buf4, 0);
+				ulong ulCodePageRange1 = BitConverter2.ToUInt32(buf4, 0);
 				m_Stream.Read(buf4, 0, 4);
-				ulong ulong2 = BitConverter2.ToUInt32(buf4, 0);
-				ulCodePageRange = ulong2<<32 | ulong1;
+				ulong ulCodePageRange2 = BitConverter2.ToUInt32(buf4, 0);
+				ulCodePageRange = ulCodePageRange2<<32 | ulCodePageRange1;
 			}
 		}
 	}
@@ -374,11 +374,11 @@ namespace JalvoRia.PDF.Font
 
 		public void SetUsedChar(uint[] useChars, int[] glyphIdxs, bool dontOptimize)
 		{
-			var cmap = new WriterMaxpTable(m_FontReader);
+			var maxp = new WriterMaxpTable(m_FontReader);
 			var loca = new WriterLocaTable(m_FontReader);
 			var hhea = new WriterHheaTable(m_FontReader);
 			var hmtx = new WriterHmtxTable(m_FontReader, hhea);
-			var glyf = new WriterGlyfTable(m_FontReader, dontOptimize, useChars, glyphIdxs, cmap, loca, hmtx);
+			var glyf = new WriterGlyfTable(m_FontReader, dontOptimize, useChars, glyphIdxs, maxp, loca, hmtx);
 
 			Add(m_FontReader.head);
 			Add(glyf);
@@ -398,7 +398,7 @@ namespace JalvoRia.PDF.Font
 			else
 			{
 				Add(hhea);
-				Add(cmap);			// グリフ数が変わる
+				Add(maxp);			// グリフ数が変わる
 				Add(hmtx);
 				Add(m_FontReader.cvt);		// グリフの命令が使う
 				Add(m_FontReader.fpgm);
@@ -419,7 +419,7 @@ namespace JalvoRia.PDF.Font
 			int offBase = (int)strm.Seek(0, SeekOrigin.Current);
 
 			int numTables = m_FontTables.Count;
-			int searchRange = 0;
+			int entrySelector = 0;
 			int tmpNum = 1;
 			for(int i = 0; i < 32; i++)
 			{
@@ -428,9 +428,9 @@ namespace JalvoRia.PDF.Font
 					break;
 				}
 				tmpNum <<= 1;
-				searchRange++;
+				entrySelector++;
 			}
-			searchRange--;
+			entrySelector--;
 
 			int searchLange = tmpNum / 2 * 16;
 			int rangeShift = numTables * 16 - searchLange;
@@ -439,7 +439,7 @@ namespace JalvoRia.PDF.Font
 			BitConverter2.Write(strm, (uint)0x00010000);
 			BitConverter2.Write(strm, (ushort)numTables);
 			BitConverter2.Write(strm, (ushort)(tmpNum / 2 * 16));
-			BitConverter2.Write(strm, (ushort)searchRange);
+			BitConverter2.Write(strm, (ushort)entrySelector);
 			BitConverter2.Write(strm, (ushort)rangeShift);
 
 			int i2 = 0;
@@ -453,14 +453,14 @@ namespace JalvoRia.PDF.Font
 				int off = (int)strm.Seek(0, SeekOrigin.Current);
 				v.Write(strm);
 				int off2 = (int)strm.Seek(0, SeekOrigin.Current);
-				int off3 = off - offBase;
-				int len3 = off2 - off;
-				offs[i2] = off3;
-				lens[i2] = len3;
+				int tableOff = off - offBase;
+				int tableLen = off2 - off;
+				offs[i2] = tableOff;
+				lens[i2] = tableLen;
 				i2++;
 
 				// 4byteの倍数にそろえる
-				int len = 4-(off3 + len3) % 4;
+				int len = 4-(tableOff + tableLen) % 4;
 				byte[] pads = new byte[len];
 				if(pads.Length != 4)
 				{
@@ -664,17 +664,17 @@ namespace JalvoRia.PDF.Font
 					int searchRange = 0;
 					int entrySelector = 0;
 
-					int num2 = 2;
-					int num3 = m_SegmentCount;
+					int range = 2;
+					int shiftedCount = m_SegmentCount;
 					for(int i = 0; i < 16; i++)
 					{
-						if((num3 & 1) == 1)
+						if((shiftedCount & 1) == 1)
 						{
 							entrySelector = i;
-							searchRange = num2;
+							searchRange = range;
 						}
-						num3 >>= 1;
-						num2 <<= 1;
+						shiftedCount >>= 1;
+						range <<= 1;
 					}
 
 					int rangeShift = m_SegmentCount*2-searchRange;
@@ -973,14 +973,14 @@ namespace JalvoRia.PDF.Font
 				{
 					// 昇順にならべて順に書き出す
 					m_NewGlyph.Add(0x10000);
-					int num = 0;
-					int num4 = (int)m_NewGlyph[num++];
+					int nextPos = 0;
+					int nextGlyph = (int)m_NewGlyph[nextPos++];
 					m_NewGlyph.Sort();
 					i = m_FontReader.maxp.numGlyphs;
 					for(int t = 0; t < i; t++)
 					{
 						m_LocaTable.Add(off2);
-						if(t == num4)
+						if(t == nextGlyph)
 						{
 							byte[] ptr = (byte[])m_CompositeData[t];
 							if(ptr == null)
@@ -989,7 +989,7 @@ namespace JalvoRia.PDF.Font
 							}
 							strm.Write(ptr, 0, ptr.Length);
 							off2 += ptr.Length;
-							num4 = (int)m_NewGlyph[num++];
+							nextGlyph = (int)m_NewGlyph[nextPos++];
 						}
 					}
 				}
