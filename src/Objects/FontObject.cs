@@ -381,16 +381,16 @@ namespace JalvoRia.PDF.Objects
 		{
 			width = 0;
 			StringBuilder sb = new StringBuilder();
-			string text2 = null;
-			foreach(string text1 in text.Replace("\r", "").Split('\n')) {
+			string converted = null;
+			foreach(string line in text.Replace("\r", "").Split('\n')) {
 				int w = 0;
-				if(text2 != null) {
-					sb.Append(text2 + " 1 TL T*\n");
+				if(converted != null) {
+					sb.Append(converted + " 1 TL T*\n");
 				}
-				text2 = SetUseText(text1, res, out w);
+				converted = SetUseText(line, res, out w);
 				if(width < w) { width = w; }
 			}
-			sb.Append(text2);
+			sb.Append(converted);
 			return sb.ToString();
 		}
 		internal string SetUseText(string text, ResourcesObject res, out int width)
