@@ -406,20 +406,20 @@ namespace JalvoRia.PDF.Objects
 			UVSString str = new UVSString(text, false);
 			for(int strCount = 0; strCount < str.Length; strCount++) {
 				c = str[strCount];
-				char c1 = (char)UVSString.GetCodeWithUVS(c)[0];
+				char baseChar = (char)UVSString.GetCodeWithUVS(c)[0];
 				bool hasUVS = UVSString.IsCodeWithUVS(c);
 
-				int ch = -1;
+				int gidx = -1;
 				int idx = -1;
 				while(true) {
 					useFont = (FontObject)m_UseFonts[c];
-					ch = -1;
-					idx = (useFont == null) ? -1 : useFont.GetGlyphIndex(c, out ch);
+					gidx = -1;
+					idx = (useFont == null) ? -1 : useFont.GetGlyphIndex(c, out gidx);
 					if(idx != -1) { break; }
 					for(int n = 0; n < fontList.Count; n++) {
 						FontObject font = (FontObject)fontList[n];
 						font.LoadFontData(m_Embed);
-						if((idx = font.GetGlyphIndex(c, out ch)) != -1) {
+						if((idx = font.GetGlyphIndex(c, out gidx)) != -1) {
 							if(font.m_Embed) {
 								font.SetFontData();
 								m_UseFonts.Add(c, font);
@@ -432,15 +432,15 @@ namespace JalvoRia.PDF.Objects
 								foreach(int codePage in font.m_FontReader.CodePage) {
 									if(!isAnci && c < 0x10000) {
 										byte[] b = Encoding.GetEncoding(codePage).GetBytes(new char[] {(char)c});
-										char[] ch2 = Encoding.GetEncoding(codePage).GetChars(b);
-										if(ch2 == null) { continue; }
-										if((char)c == ch2[0]) {
+										char[] chars = Encoding.GetEncoding(codePage).GetChars(b);
+										if(chars == null) { continue; }
+										if((char)c == chars[0]) {
 											if(codePage == 932) {ordering = AdobeCmap.OrderingType.Japan1;
 											} else if(codePage == 936) {ordering = AdobeCmap.OrderingType.GB1;
 											} else if(codePage == 949) {ordering = AdobeCmap.OrderingType.Korea1;
 											} else if(codePage == 950) {ordering = AdobeCmap.OrderingType.CNS1;}
 
-											if(ordering != 0 && AdobeCmap.GetCode(c1, ordering) == 0) {
+											if(ordering != 0 && AdobeCmap.GetCode(baseChar, ordering) == 0) {
 												ordering = 0;
 												font.m_UseChars.Remove(c);
 												continue;
@@ -463,7 +463,7 @@ namespace JalvoRia.PDF.Objects
 									fontList.Insert(n + 1, font);
 									font.LoadFontData(true);
 									font.SetFontData();
-									if((idx = font.GetGlyphIndex(c, out ch)) != -1) {
+									if((idx = font.GetGlyphIndex(c, out gidx)) != -1) {
 										m_UseFonts.Add(c, font);
 										useFont = font;
 										break;
@@ -531,7 +531,7 @@ namespace JalvoRia.PDF.Objects
 							fontList.Add(font);
 							font.LoadFontData(true);
 							font.SetFontData();
-							if((idx = font.GetGlyphIndex(c, out ch)) != -1) {
+							if((idx = font.GetGlyphIndex(c, out gidx)) != -1) {
 								m_UseFonts.Add(c, font);
 								useFont = font;
 							}
@@ -547,21 +547,21 @@ namespace JalvoRia.PDF.Objects
 						sb.Append("/" + useFont.Name + " 1 Tf " + ((useFont.IsStandardFont) ? "(" : "<"));
 						embFont = useFont;
 					}
-					int w = useFont.m_FontReader.hmtx.GetWidth(ch);
+					int w = useFont.m_FontReader.hmtx.GetWidth(gidx);
 					if(w < 0) {
 						w = useFont.m_FontReader.hhea.advanceWidthMax;
 					}
 					w = w * 1000 / useFont.m_FontReader.head.unitsPerE;
 					width += w;
 					if(useFont.IsStandardFont) {
-						if(c1 == '\\' || c1 == '(' || c1 == ')') {
+						if(baseChar == '\\' || baseChar == '(' || baseChar == ')') {
 							sb.Append('\\');
 						}
-						sb.Append(c1);
+						sb.Append(baseChar);
 					} else if(useFont.m_Embed) {
 						sb.Append(idx.ToString("X4"));
 					} else {
-						sb.Append(((int)c1).ToString("X4"));
+						sb.Append(((int)baseChar).ToString("X4"));
 					}
 				}
 				c = 0;
