@@ -579,17 +579,17 @@ namespace JalvoRia.PDF.Objects
 				ArrayList fontList = new ArrayList();
 
 				// checking for a style suffix. like a "Arial,BoldItalic"
-				string staff = "";
+				string styleSuffix = "";
 				string fName = m_FontName;
-				if(fName.EndsWith(",BoldItalic")) {		staff = ",BoldItalic";
-				} else if(fName.EndsWith(",Italic")) {	staff = ",Italic";
-				} else if(fName.EndsWith(",Bold")) {	staff = ",Bold";}
-				if(staff != "") {
-					fName = fName.Replace(staff, "");
+				if(fName.EndsWith(",BoldItalic")) {		styleSuffix = ",BoldItalic";
+				} else if(fName.EndsWith(",Italic")) {	styleSuffix = ",Italic";
+				} else if(fName.EndsWith(",Bold")) {	styleSuffix = ",Bold";}
+				if(styleSuffix != "") {
+					fName = fName.Replace(styleSuffix, "");
 				}
 
 				foreach(string s in GetLinkFontNames(fName, m_fontFiles)) {
-					fontList.Add(res.GetFontObject(s + staff, m_Embed));
+					fontList.Add(res.GetFontObject(s + styleSuffix, m_Embed));
 				}
 
 				if(FontReader.GetFilename("SystemDefault:LINK", m_fontFiles) != null) {
