@@ -660,8 +660,8 @@ namespace JalvoRia.PDF.Objects
 								font = new System.Drawing.Font(name, 10);
 								nameList.Insert(0, font.Name);
 								if(!s_LinkFontNames.Contains(font.Name)) {
-									string[] nnn = CheckLinkFontNames((string[])nameList.ToArray(typeof(string)));
-									s_LinkFontNames.Add(font.Name, nnn);
+									string[] linkNames = CheckLinkFontNames((string[])nameList.ToArray(typeof(string)));
+									s_LinkFontNames.Add(font.Name, linkNames);
 								}
 								font.Dispose();
 							} catch {}
