@@ -367,7 +367,7 @@ namespace JalvoRia.PDF.Objects
 				}
 				idx = m_CIDFontType2.GetGlyphIndex(c, out gidx);
 				if(idx != -1) {
-					m_UseChars.Add(c, (uint)((idx << 16) | (int)gidx));
+					m_UseChars.Add(c, (uint)((idx << 16) | gidx));
 				}
 			} else {
 				idx = (int)((uint)obj >> 16);
@@ -669,7 +669,7 @@ namespace JalvoRia.PDF.Objects
 						key.Close();
 					}
 				}
-				if((string[])s_LinkFontNames[fontName] != null) {
+				if(s_LinkFontNames[fontName] != null) {
 					fontNames = (string[])((string[])s_LinkFontNames[fontName]).Clone();
 				} else {
                     string[] names;
