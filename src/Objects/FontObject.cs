@@ -701,44 +701,44 @@ namespace JalvoRia.PDF.Objects
 		{
 			string[] names = (string[])chkFontNames.Clone();
 
-			Hashtable hash1 = new Hashtable();
-			ArrayList list1 = new ArrayList();
+			Hashtable addedNames = new Hashtable();
+			ArrayList nameList = new ArrayList();
 			foreach(string name in names) {
-				if(!hash1.Contains(name)) {
-					hash1.Add(name, name);
-					list1.Add(name);
+				if(!addedNames.Contains(name)) {
+					addedNames.Add(name, name);
+					nameList.Add(name);
 				}
 			}
 
-			names = (string[])list1.ToArray(typeof(string));
-			list1.Clear();
+			names = (string[])nameList.ToArray(typeof(string));
+			nameList.Clear();
 
 			foreach(string name in names) {
-				list1.Add(name);
+				nameList.Add(name);
 				// Sun Fallback
 				if(!name.EndsWith("-ExtA") && !name.EndsWith("-ExtB") &&
 					name != "Microsoft Sans Serif") {
-					string name2 = name + "-ExtA";
-					if(!hash1.Contains(name2)) {
-						System.Drawing.Font font = new System.Drawing.Font(name2, 10);
+					string extName = name + "-ExtA";
+					if(!addedNames.Contains(extName)) {
+						System.Drawing.Font font = new System.Drawing.Font(extName, 10);
 						if(font.Name != "Microsoft Sans Serif") {
-							hash1.Add(name2, name2);
-							list1.Add(name2);
+							addedNames.Add(extName, extName);
+							nameList.Add(extName);
 						}
 						font.Dispose();
 					}
-					name2 = name + "-ExtB";
-					if(!hash1.Contains(name2)) {
-						System.Drawing.Font font = new System.Drawing.Font(name2, 10);
+					extName = name + "-ExtB";
+					if(!addedNames.Contains(extName)) {
+						System.Drawing.Font font = new System.Drawing.Font(extName, 10);
 						if(font.Name != "Microsoft Sans Serif") {
-							hash1.Add(name2, name2);
-							list1.Add(name2);
+							addedNames.Add(extName, extName);
+							nameList.Add(extName);
 						}
 						font.Dispose();
 					}
 				}
 			}
-			return (string[])list1.ToArray(typeof(string));
+			return (string[])nameList.ToArray(typeof(string));
 		}
 		#endregion
 
