@@ -367,7 +367,7 @@ namespace JalvoRia.PDF.Objects
 				}
 				idx = m_CIDFontType2.GetGlyphIndex(c, out gidx);
 				if(idx != -1) {
-					m_UseChars.Add(c, (uint)((idx << 16) | (int)gidx));
+					m_UseChars.Add(c, (uint)((idx << 16) | gidx));
 				}
 			} else {
 				idx = (int)((uint)obj >> 16);
@@ -381,16 +381,16 @@ namespace JalvoRia.PDF.Objects
 		{
 			width = 0;
 			StringBuilder sb = new StringBuilder();
-			string text2 = null;
-			foreach(string text1 in text.Replace("\r", "").Split('\n')) {
+			string converted = null;
+			foreach(string line in text.Replace("\r", "").Split('\n')) {
 				int w = 0;
-				if(text2 != null) {
-					sb.Append(text2 + " 1 TL T*\n");
+				if(converted != null) {
+					sb.Append(converted + " 1 TL T*\n");
 				}
-				text2 = SetUseText(text1, res, out w);
+				converted = SetUseText(line, res, out w);
 				if(width < w) { width = w; }
 			}
-			sb.Append(text2);
+			sb.Append(converted);
 			return sb.ToString();
 		}
 		internal string SetUseText(string text, ResourcesObject res, out int width)
@@ -406,20 +406,20 @@ namespace JalvoRia.PDF.Objects
 			UVSString str = new UVSString(text, false);
 			for(int strCount = 0; strCount < str.Length; strCount++) {
 				c = str[strCount];
-				char c1 = (char)UVSString.GetCodeWithUVS(c)[0];
+				char baseChar = (char)UVSString.GetCodeWithUVS(c)[0];
 				bool hasUVS = UVSString.IsCodeWithUVS(c);
 
-				int ch = -1;
+				int gidx = -1;
 				int idx = -1;
 				while(true) {
 					useFont = (FontObject)m_UseFonts[c];
-					ch = -1;
-					idx = (useFont == null) ? -1 : useFont.GetGlyphIndex(c, out ch);
+					gidx = -1;
+					idx = (useFont == null) ? -1 : useFont.GetGlyphIndex(c, out gidx);
 					if(idx != -1) { break; }
 					for(int n = 0; n < fontList.Count; n++) {
 						FontObject font = (FontObject)fontList[n];
 						font.LoadFontData(m_Embed);
-						if((idx = font.GetGlyphIndex(c, out ch)) != -1) {
+						if((idx = font.GetGlyphIndex(c, out gidx)) != -1) {
 							if(font.m_Embed) {
 								font.SetFontData();
 								m_UseFonts.Add(c, font);
@@ -432,15 +432,15 @@ namespace JalvoRia.PDF.Objects
 								foreach(int codePage in font.m_FontReader.CodePage) {
 									if(!isAnci && c < 0x10000) {
 										byte[] b = Encoding.GetEncoding(codePage).GetBytes(new char[] {(char)c});
-										char[] ch2 = Encoding.GetEncoding(codePage).GetChars(b);
-										if(ch2 == null) { continue; }
-										if((char)c == ch2[0]) {
+										char[] chars = Encoding.GetEncoding(codePage).GetChars(b);
+										if(chars == null) { continue; }
+										if((char)c == chars[0]) {
 											if(codePage == 932) {ordering = AdobeCmap.OrderingType.Japan1;
 											} else if(codePage == 936) {ordering = AdobeCmap.OrderingType.GB1;
 											} else if(codePage == 949) {ordering = AdobeCmap.OrderingType.Korea1;
 											} else if(codePage == 950) {ordering = AdobeCmap.OrderingType.CNS1;}
 
-											if(ordering != 0 && AdobeCmap.GetCode(c1, ordering) == 0) {
+											if(ordering != 0 && AdobeCmap.GetCode(baseChar, ordering) == 0) {
 												ordering = 0;
 												font.m_UseChars.Remove(c);
 												continue;
@@ -463,7 +463,7 @@ namespace JalvoRia.PDF.Objects
 									fontList.Insert(n + 1, font);
 									font.LoadFontData(true);
 									font.SetFontData();
-									if((idx = font.GetGlyphIndex(c, out ch)) != -1) {
+									if((idx = font.GetGlyphIndex(c, out gidx)) != -1) {
 										m_UseFonts.Add(c, font);
 										useFont = font;
 										break;
@@ -531,7 +531,7 @@ namespace JalvoRia.PDF.Objects
 							fontList.Add(font);
 							font.LoadFontData(true);
 							font.SetFontData();
-							if((idx = font.GetGlyphIndex(c, out ch)) != -1) {
+							if((idx = font.GetGlyphIndex(c, out gidx)) != -1) {
 								m_UseFonts.Add(c, font);
 								useFont = font;
 							}
@@ -547,21 +547,21 @@ namespace JalvoRia.PDF.Objects
 						sb.Append("/" + useFont.Name + " 1 Tf " + ((useFont.IsStandardFont) ? "(" : "<"));
 						embFont = useFont;
 					}
-					int w = useFont.m_FontReader.hmtx.GetWidth(ch);
+					int w = useFont.m_FontReader.hmtx.GetWidth(gidx);
 					if(w < 0) {
 						w = useFont.m_FontReader.hhea.advanceWidthMax;
 					}
 					w = w * 1000 / useFont.m_FontReader.head.unitsPerE;
 					width += w;
 					if(useFont.IsStandardFont) {
-						if(c1 == '\\' || c1 == '(' || c1 == ')') {
+						if(baseChar == '\\' || baseChar == '(' || baseChar == ')') {
 							sb.Append('\\');
 						}
-						sb.Append(c1);
+						sb.Append(baseChar);
 					} else if(useFont.m_Embed) {
 						sb.Append(idx.ToString("X4"));
 					} else {
-						sb.Append(((int)c1).ToString("X4"));
+						sb.Append(((int)baseChar).ToString("X4"));
 					}
 				}
 				c = 0;
@@ -579,17 +579,17 @@ namespace JalvoRia.PDF.Objects
 				ArrayList fontList = new ArrayList();
 
 				// checking for a style suffix. like a "Arial,BoldItalic"
-				string staff = "";
+				string styleSuffix = "";
 				string fName = m_FontName;
-				if(fName.EndsWith(",BoldItalic")) {		staff = ",BoldItalic";
-				} else if(fName.EndsWith(",Italic")) {	staff = ",Italic";
-				} else if(fName.EndsWith(",Bold")) {	staff = ",Bold";}
-				if(staff != "") {
-					fName = fName.Replace(staff, "");
+				if(fName.EndsWith(",BoldItalic")) {		styleSuffix = ",BoldItalic";
+				} else if(fName.EndsWith(",Italic")) {	styleSuffix = ",Italic";
+				} else if(fName.EndsWith(",Bold")) {	styleSuffix = ",Bold";}
+				if(styleSuffix != "") {
+					fName = fName.Replace(styleSuffix, "");
 				}
 
 				foreach(string s in GetLinkFontNames(fName, m_fontFiles)) {
-					fontList.Add(res.GetFontObject(s + staff, m_Embed));
+					fontList.Add(res.GetFontObject(s + styleSuffix, m_Embed));
 				}
 
 				if(FontReader.GetFilename("SystemDefault:LINK", m_fontFiles) != null) {
@@ -660,8 +660,8 @@ namespace JalvoRia.PDF.Objects
 								font = new System.Drawing.Font(name, 10);
 								nameList.Insert(0, font.Name);
 								if(!s_LinkFontNames.Contains(font.Name)) {
-									string[] nnn = CheckLinkFontNames((string[])nameList.ToArray(typeof(string)));
-									s_LinkFontNames.Add(font.Name, nnn);
+									string[] linkNames = CheckLinkFontNames((string[])nameList.ToArray(typeof(string)));
+									s_LinkFontNames.Add(font.Name, linkNames);
 								}
 								font.Dispose();
 							} catch {}
@@ -669,7 +669,7 @@ namespace JalvoRia.PDF.Objects
 						key.Close();
 					}
 				}
-				if((string[])s_LinkFontNames[fontName] != null) {
+				if(s_LinkFontNames[fontName] != null) {
 					fontNames = (string[])((string[])s_LinkFontNames[fontName]).Clone();
 				} else {
                     string[] names;
@@ -701,44 +701,44 @@ namespace JalvoRia.PDF.Objects
 		{
 			string[] names = (string[])chkFontNames.Clone();
 
-			Hashtable hash1 = new Hashtable();
-			ArrayList list1 = new ArrayList();
+			Hashtable addedNames = new Hashtable();
+			ArrayList nameList = new ArrayList();
 			foreach(string name in names) {
-				if(!hash1.Contains(name)) {
-					hash1.Add(name, name);
-					list1.Add(name);
+				if(!addedNames.Contains(name)) {
+					addedNames.Add(name, name);
+					nameList.Add(name);
 				}
 			}
 
-			names = (string[])list1.ToArray(typeof(string));
-			list1.Clear();
+			names = (string[])nameList.ToArray(typeof(string));
+			nameList.Clear();
 
 			foreach(string name in names) {
-				list1.Add(name);
+				nameList.Add(name);
 				// Sun Fallback
 				if(!name.EndsWith("-ExtA") && !name.EndsWith("-ExtB") &&
 					name != "Microsoft Sans Serif") {
-					string name2 = name + "-ExtA";
-					if(!hash1.Contains(name2)) {
-						System.Drawing.Font font = new System.Drawing.Font(name2, 10);
+					string extName = name + "-ExtA";
+					if(!addedNames.Contains(extName)) {
+						System.Drawing.Font font = new System.Drawing.Font(extName, 10);
 						if(font.Name != "Microsoft Sans Serif") {
-							hash1.Add(name2, name2);
-							list1.Add(name2);
+							addedNames.Add(extName, extName);
+							nameList.Add(extName);
 						}
 						font.Dispose();
 					}
-					name2 = name + "-ExtB";
-					if(!hash1.Contains(name2)) {
-						System.Drawing.Font font = new System.Drawing.Font(name2, 10);
+					extName = name + "-ExtB";
+					if(!addedNames.Contains(extName)) {
+						System.Drawing.Font font = new System.Drawing.Font(extName, 10);
 						if(font.Name != "Microsoft Sans Serif") {
-							hash1.Add(name2, name2);
-							list1.Add(name2);
+							addedNames.Add(extName, extName);
+							nameList.Add(extName);
 						}
 						font.Dispose();
 					}
 				}
 			}
-			return (string[])list1.ToArray(typeof(string));
+			return (string[])nameList.ToArray(typeof(string));
 		}
 		#endregion
 
