@@ -319,12 +319,12 @@ namespace JalvoRia.PDF
 
             internal static void BuildByStringObject(StringBuilder sb, StringObject obj)
             {
-                Encoding encSJIS = Encoding.ASCII;
-                byte[] bytes = encSJIS.GetBytes(obj.Value);
-                String sjisStr = encSJIS.GetString(bytes);
-                if (sjisStr == obj.Value)
+                Encoding encASCII = Encoding.ASCII;
+                byte[] bytes = encASCII.GetBytes(obj.Value);
+                String asciiStr = encASCII.GetString(bytes);
+                if (asciiStr == obj.Value)
                 {
-                    if (Regex.Match(sjisStr, "[\x0-\x19]").Success)
+                    if (Regex.Match(asciiStr, "[\x0-\x19]").Success)
                     {
                         sb.Append("<");
                         foreach (byte b in bytes)
@@ -427,14 +427,14 @@ namespace JalvoRia.PDF
             {
                 byte[] bytes;
                 StringBuilder sb = new StringBuilder();
-                Encoding encSJIS = Encoding.ASCII;
+                Encoding encASCII = Encoding.ASCII;
 
-                bytes = encSJIS.GetBytes(obj.Value);
+                bytes = encASCII.GetBytes(obj.Value);
                 
-                String sjisStr = encSJIS.GetString(bytes);
-                if (sjisStr == obj.Value)
+                String asciiStr = encASCII.GetString(bytes);
+                if (asciiStr == obj.Value)
                 {
-                    if (Regex.Match(sjisStr, "[\x0-\x19]").Success)
+                    if (Regex.Match(asciiStr, "[\x0-\x19]").Success)
                     {
                         sb.Append("<");
                         foreach (byte b in eo.Encrypt(bytes, false, true))
@@ -442,31 +442,31 @@ namespace JalvoRia.PDF
                             sb.AppendFormat("{0:X2}", b);
                         }
                         sb.Append(">");
-                        bytes = encSJIS.GetBytes(sb.ToString());
+                        bytes = encASCII.GetBytes(sb.ToString());
                         strm.Write(bytes, 0, bytes.Length);
                     }
                     else
                     {
-                        bytes = encSJIS.GetBytes("(");
+                        bytes = encASCII.GetBytes("(");
                         strm.Write(bytes, 0, bytes.Length);
                         string str = obj.Value;
                         bytes = Encoding.BigEndianUnicode.GetBytes(str);
                         bytes = eo.Encrypt(bytes, true);
                         strm.Write(bytes, 0, bytes.Length);
-                        bytes = encSJIS.GetBytes(")");
+                        bytes = encASCII.GetBytes(")");
                         strm.Write(bytes, 0, bytes.Length);
                     }
                 }
                 else
                 {
                     // 2 バイトフォントの処理
-                    bytes = encSJIS.GetBytes("(");
+                    bytes = encASCII.GetBytes("(");
                     strm.Write(bytes, 0, bytes.Length);
                     string str = obj.Value;
                     bytes = Encoding.BigEndianUnicode.GetBytes(str);
                     bytes = eo.Encrypt(bytes, true);
                     strm.Write(bytes, 0, bytes.Length);
-                    bytes = encSJIS.GetBytes(")");
+                    bytes = encASCII.GetBytes(")");
                     strm.Write(bytes, 0, bytes.Length);
                 }
             }
