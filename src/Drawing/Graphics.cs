@@ -75,8 +75,6 @@ namespace JalvoRia.PDF.Drawing
 		{
 			GraphicState top = m_States.TopElement;
 			GraphicState state = (GraphicState)top.Clone();
-			state.TState = new TextState();
-			state.TState.TextRenderMode = top.TState.TextRenderMode;
 			m_States.Push(state);
 			m_SavedTransforms.Push(new object[] { m_Transform.TransformMatrix, m_StreamMatrix.Clone(), m_PageUnit, m_PageScale });
 			Writer.Write("q\n");
